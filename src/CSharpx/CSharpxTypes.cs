@@ -1,0 +1,14 @@
+namespace CSharpx
+{
+  internal enum EitherType
+  {
+    Left,
+    Right
+  }
+
+  internal enum MaybeType
+  {
+    Just,
+    Nothing
+  }
+}

@@ -1,0 +1,8 @@
+namespace RailwaySharp.ErrorHandling
+{
+  internal enum ResultType
+  {
+    Ok,
+    Bad
+  }
+}

@@ -1,0 +1,9 @@
+namespace Welneza.Evbelio.Common
+{
+  public enum CompanyMfa
+  {
+    Disabled,
+    Optional,
+    Mandatory
+  }
+}

@@ -1,0 +1,11 @@
+namespace Welneza.Evbelio.Common
+{
+
+public enum DesktopConnection : byte
+{
+  Rdp,
+  Vnc,
+  Info
+}
+
+}

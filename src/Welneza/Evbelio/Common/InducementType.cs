@@ -1,0 +1,12 @@
+namespace Welneza.Evbelio.Common
+{
+  public enum InducementType
+  {
+    New,
+    Extended,
+    Upgrade,
+    Downgrade,
+    SameLevelSwitch,
+    ExtendedManually
+  }
+}

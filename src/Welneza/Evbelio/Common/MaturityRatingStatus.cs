@@ -1,0 +1,10 @@
+namespace Welneza.Evbelio.Common
+{
+  public enum MaturityRatingStatus
+  {
+    Created,
+    Released,
+    Ready,
+    Finalized
+  }
+}

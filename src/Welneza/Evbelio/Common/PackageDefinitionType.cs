@@ -1,0 +1,8 @@
+namespace Welneza.Evbelio.Common
+{
+  public enum PackageDefinitionType
+  {
+    Application,
+    Firmware
+  }
+}

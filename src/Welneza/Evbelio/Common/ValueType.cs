@@ -1,0 +1,10 @@
+namespace Welneza.Evbelio.Common
+{
+  public enum ValueType : byte
+  {
+    String,
+    Int,
+    Float,
+    Bool,
+  }
+}

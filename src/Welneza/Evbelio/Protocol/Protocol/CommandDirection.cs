@@ -1,0 +1,9 @@
+namespace Welneza.Evbelio.Protocol.Protocol
+{
+  public enum CommandDirection
+  {
+    Incoming,
+
+    Outgoing
+  }
+}

@@ -1,0 +1,4 @@
+namespace Welneza.Evbelio.Protocol.Protocol
+{
+  public delegate void CommandProgressDelegate(int progress, string section, string commandResult);
+}

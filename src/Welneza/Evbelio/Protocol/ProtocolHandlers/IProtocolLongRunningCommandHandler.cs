@@ -1,0 +1,18 @@
+using System;
+using Welneza.Evbelio.Protocol.Commands;
+
+namespace Welneza.Evbelio.Protocol.ProtocolHandlers
+{
+  /// <summary>
+  /// A command handler that outlives the call; Result holds its outcome and Stopped fires when it
+  /// ends.
+  /// </summary>
+  public interface IProtocolLongRunningCommandHandler : IProtocolCommandHandler
+  {
+    string Result { get; }
+
+    event EventHandler<CommandStoppedEventArgs> Stopped;
+
+    System.Threading.Tasks.Task StopAsync();
+  }
+}

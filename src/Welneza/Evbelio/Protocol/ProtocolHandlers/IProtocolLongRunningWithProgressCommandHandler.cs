@@ -1,0 +1,10 @@
+using System;
+using Welneza.Evbelio.Protocol.Commands;
+
+namespace Welneza.Evbelio.Protocol.ProtocolHandlers
+{
+  public interface IProtocolLongRunningWithProgressCommandHandler : IProtocolLongRunningCommandHandler, IProtocolCommandHandler
+  {
+    event EventHandler<ProgressEventArgs> ProgressChanged;
+  }
+}

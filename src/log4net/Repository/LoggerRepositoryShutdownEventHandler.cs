@@ -1,0 +1,22 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace log4net.Repository
+{
+	/// <summary>
+	/// Handler for the Shutdown event.
+	/// </summary>
+	/// <remarks>
+	/// <para>
+	/// Delegate used to handle Shutdown event notifications from a
+	/// <see cref="ILoggerRepository"/> object.
+	/// </para>
+	/// <para>
+	/// Because the delegate type is in the log4net.Repository namespace, any type safe
+	/// language should be able to infer the correct namespace to use even though
+	/// we do not import it here.
+	/// </para>
+	/// </remarks>
+	[ComVisible(false)]
+	public delegate void LoggerRepositoryShutdownEventHandler(object sender, EventArgs e);
+}

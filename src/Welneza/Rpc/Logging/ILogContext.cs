@@ -49,7 +49,7 @@ namespace Welneza.Rpc.Logging
         /// instance is optional. type, name and command become the matching ILogDependency
         /// properties.
         /// </summary>
-        ILogDependency StartDependency(LogLevel logLevel, string type, string name, string command, string instance = null);
+        ILogDependency StartDependency(LogLevel logLevel, string type, string name, string command = null, string instance = null);
 
         void Flush();
     }

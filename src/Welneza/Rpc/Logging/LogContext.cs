@@ -257,7 +257,7 @@ namespace Welneza.Rpc.Logging
             return _currentOperation = operation;
         }
 
-        public ILogDependency StartDependency(LogLevel logLevel, string type, string name, string command, string instance = null)
+        public ILogDependency StartDependency(LogLevel logLevel, string type, string name, string command = null, string instance = null)
         {
             var dependency = new LogDependency(this, type, name, command, instance);
             // Dependencies are offered only to loggers whose LogFilter admits the level; unlike

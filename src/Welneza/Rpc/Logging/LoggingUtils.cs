@@ -2,13 +2,16 @@ using System.Collections.Generic;
 
 namespace Welneza.Rpc.Logging
 {
-    /// <summary>
-    /// No constructor sets these properties, so a LogProp always holds null for both.
-    /// </summary>
     public struct LogProp
     {
         public string Property { get; }
         public string Value { get; }
+
+        public LogProp(string property, object value)
+        {
+            Property = property;
+            Value = value?.ToString();
+        }
     }
 
     public struct LogMetric

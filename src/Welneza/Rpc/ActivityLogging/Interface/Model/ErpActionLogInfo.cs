@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using Welneza.Rpc.Localization;
 
 namespace Welneza.Rpc.ActivityLogging.Interface.Model
@@ -31,5 +33,30 @@ namespace Welneza.Rpc.ActivityLogging.Interface.Model
     Failed,
     [FieldLocalization("Deleted")]
     Deleted
+  }
+
+  /// <summary>
+  /// One ERP action as logged; Id is the one RetryErpActionAsync takes.
+  /// </summary>
+  [DataContract(Namespace = "urn:Welneza.Rpc.ActivityLogging")]
+  public class ErpActionLogInfo
+  {
+    [DataMember]
+    public Guid Id { get; set; }
+
+    [DataMember]
+    public DateTime TimestampUtc { get; set; }
+
+    [DataMember]
+    public ErpType ErpType { get; set; }
+
+    [DataMember]
+    public ErpActionState State { get; set; }
+
+    [DataMember]
+    public string ObjectId { get; set; }
+
+    [DataMember]
+    public string Message { get; set; }
   }
 }

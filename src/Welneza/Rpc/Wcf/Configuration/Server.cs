@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Welneza.Rpc.Wcf.Configuration
+{
+    public class Server : ServerBase
+    {
+        public List<ServerGroup> Groups { get; set; } = new List<ServerGroup>();
+    }
+}

@@ -31,5 +31,32 @@ namespace Bootstrapper4.Tests
             Assert.Null(loaded.Configuration.Default);
             Assert.Empty(loaded.Configuration.Servers);
         }
+    
+        [Theory]
+        [InlineData("deploy", "deploy", 0)]
+        [InlineData(" Deploy.local:8010 ", "deploy.local", 8010)]
+        [InlineData("127.0.0.1:9000", "127.0.0.1", 9000)]
+        [InlineData("", null, 0)]
+        [InlineData("deploy:port", null, 0)]
+        [InlineData("deploy/WcfLauncher", null, 0)]
+        [InlineData("user@deploy", null, 0)]
+        public void TypedServerIsParsed(string text, string hostname, int port)
+        {
+            var server = new MainWindowModel { ManualServer = text }.GetManualServer();
+
+            Assert.Equal(hostname, server?.Hostname);
+            Assert.Equal(port, server?.Port ?? 0);
+        }
+
+        [Fact]
+        public void AddServerSkipsTheSameServer()
+        {
+            var configuration = new BootstrapperConfiguration();
+            configuration.AddServer(new Server { Hostname = "Deploy" });
+            configuration.AddServer(new Server { Hostname = "deploy", Port = 8000 });
+            configuration.AddServer(new Server { Hostname = "deploy", Port = 8010 });
+
+            Assert.Equal(new[] { 0, 8010 }, configuration.Servers.ConvertAll(s => s.Port));
+        }
     }
 }

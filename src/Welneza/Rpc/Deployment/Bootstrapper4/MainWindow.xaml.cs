@@ -85,6 +85,11 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
         private void ClearOldInstallations(DateTime expirationUtc)
         {
             var directory = new DirectoryInfo(InstanceDirectory);
+            if (!directory.Exists)
+            {
+                return;
+            }
+
             foreach (var subDirectory in directory.GetDirectories())
             {
                 var launchFile = subDirectory.GetFiles(LaunchFile).FirstOrDefault();
@@ -436,14 +441,14 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
             builder.Append("-l " + (Program.Launcher ?? typeof(Program).Assembly.Location));
             var arguments = Environment.GetCommandLineArgs();
             var argsIndex = arguments.IndexOf(c => "--args".Equals(c, StringComparison.OrdinalIgnoreCase));
-            var argsList = new List<string>(arguments.Skip(argsIndex + 1)) { $"--server {instance.ServerId}" };
+            var argsList = new List<string>(argsIndex < 0 ? Enumerable.Empty<string>() : arguments.Skip(argsIndex + 1)) { $"--server {instance.ServerId}" };
             using (var process = new Process())
             {
                 process.StartInfo = new ProcessStartInfo(instanceExe, builder.ToString())
                 {
                     WorkingDirectory = instanceDirectory,
                     UseShellExecute = false,
-                    Environment = { { "BOOTSTRAPPER_ARGS", string.Join(" ", argsList) } }
+                    Environment = { ["BOOTSTRAPPER_ARGS"] = string.Join(" ", argsList) }
                 };
                 process.Start();
             }

@@ -91,27 +91,28 @@ namespace Welneza.Common.Utility
             startTime = _firstTrigger.Value;
          }
 
-         // Both bounds count from the cycle start, so the wait is the smaller of minDelay and
-         // maxDelay. Example: minDelay 50 ms and maxDelay 30 ms give 30 ms.
-         var dueTime = startTime + _minDelay;
+         // minDelay counts from this trigger and maxDelay from the cycle start, so triggers keep
+         // postponing the action, but never past maxDelay.
+         var now = DateTime.UtcNow;
+         var dueTime = now + _minDelay;
          if (_maxDelay.HasValue)
          {
             var maxDue = startTime + _maxDelay.Value;
             if (dueTime > maxDue)
                dueTime = maxDue;
          }
-         var remainingTime = dueTime - startTime;
+         var remainingTime = dueTime - now;
 
-         // Only reachable when maxDelay is zero, since minDelay is at least 10 ms.
+         // Reached once maxDelay has passed since the cycle start.
          if (remainingTime <= TimeSpan.Zero)
          {
             RunAction();
          }
          else
          {
-            // Change restarts the countdown from now. Example: with minDelay 50 ms, accepted
-            // triggers at 0 and 20 ms run the action at about 70 ms. Fractional milliseconds are
-            // truncated.
+            // Change restarts the countdown from now. Example: with minDelay 50 ms and no maxDelay,
+            // accepted triggers at 0 and 20 ms run the action at about 70 ms. Fractional
+            // milliseconds are truncated.
             _delayedExecutionTimer.Change((int)remainingTime.TotalMilliseconds, Timeout.Infinite);
          }
       }

@@ -143,9 +143,8 @@ namespace Welneza.Rpc.Logging
         
         public bool IsLogLevelEnabled(LogLevel logLevel)
         {
-            // Compares against this context's own level, not EffectiveLevel, so with Inherited it
-            // only reflects the enum ordering.
-            return LogLevel <= logLevel;
+            // An Inherited context takes the level of its parents.
+            return EffectiveLevel <= logLevel;
         }
 
         public bool IsRootContext => _parentLogContext == null;

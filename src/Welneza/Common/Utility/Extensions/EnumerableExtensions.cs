@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Welneza.Common.Utility.Extensions
 {
@@ -22,6 +24,41 @@ namespace Welneza.Common.Utility.Extensions
             }
 
             return -1;
+        }
+
+        public static void Each<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+
+        public static void Each(this IEnumerable source, Action<object> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+
+        /// <summary>
+        /// The same items as often, in any order.
+        /// </summary>
+        public static bool ScrambledEquals<T>(this IEnumerable<T> first, IEnumerable<T> second)
+        {
+            var counts = first.GroupBy(i => i).ToDictionary(g => g.Key, g => g.Count());
+            foreach (var item in second)
+            {
+                if (!counts.TryGetValue(item, out var count) || count == 0)
+                {
+                    return false;
+                }
+
+                counts[item] = count - 1;
+            }
+
+            return counts.Values.All(c => c == 0);
         }
     }
 }

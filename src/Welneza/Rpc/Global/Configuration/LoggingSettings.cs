@@ -84,12 +84,12 @@ namespace Welneza.Rpc.Global.Configuration
             // Unlike the levels and the key, an unrecognized boolean here throws FormatException
             // instead of falling back.
             EnableLog4Net = XmlConvert.ToBoolean(reader.GetAttribute(Log4NetAttributeName) ?? "false");
-            // A missing or unparsable level falls back to Info. Enum.TryParse is case-sensitive
+            // A missing or unparsable level falls back to Information. Enum.TryParse is case-sensitive
             // here and also accepts numeric text, even one matching no defined level.
-            LevelLog4Net = Enum.TryParse(reader.GetAttribute(LevelLog4NetAttributeName), out LogLevel levelLog4Net) ? levelLog4Net : LogLevel.Info;
+            LevelLog4Net = Enum.TryParse(reader.GetAttribute(LevelLog4NetAttributeName), out LogLevel levelLog4Net) ? levelLog4Net : LogLevel.Information;
             // A missing or malformed key becomes null instead of failing the read.
             AppInsightInstrumentationKey = Guid.TryParse(reader.GetAttribute(AppInsightInstrumentationKeyAttributeName), out Guid appInsightInstrumentationKey) ? appInsightInstrumentationKey : (Guid?)null;
-            LevelAppInsight = Enum.TryParse(reader.GetAttribute(LevelAppInsightAttributeName), out LogLevel levelAppInsight) ? levelAppInsight : LogLevel.Info;
+            LevelAppInsight = Enum.TryParse(reader.GetAttribute(LevelAppInsightAttributeName), out LogLevel levelAppInsight) ? levelAppInsight : LogLevel.Information;
             LogPerformance = XmlConvert.ToBoolean(reader.GetAttribute(LogPerformanceAttributeName) ?? "false");
         }
 

@@ -112,7 +112,7 @@ namespace Welneza.Rpc.Global.Configuration
         {
             writer.WriteAttributeString("xmlns", null, SchemaNamespace);
             writer.WriteAttributeString("xmlns", "xsi", null, "http://www.w3.org/2001/XMLSchema-instance");
-            writer.WriteAttributeString("xmlns", "noNamespaceSchemaLocation", null, @"Configuration\SystemConfig.xsd");
+            writer.WriteAttributeString("xsi", "noNamespaceSchemaLocation", null, @"Configuration\SystemConfig.xsd");
             writer.WriteAttributeString(SystemTypeElementName, SystemType.ToString());
             writer.WriteAttributeString(SystemNameElementName, SystemName);
             writer.WriteAttributeString(CustomerNameElementName, CustomerName);

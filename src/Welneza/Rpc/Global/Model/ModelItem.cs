@@ -59,7 +59,7 @@ namespace Welneza.Rpc.Global.Model {
             if (destination is IUpdatable<TModel> updateable) {
                 updateable.Update(source);
             } else {
-                MappingHelper.Map(source, destination, Types.IncludeLevelType.Include1Level);
+                MappingHelper.Map(source, destination, Types.IncludeLevelType.Basic);
             }
         }
 
@@ -228,7 +228,7 @@ namespace Welneza.Rpc.Global.Model {
         /// the current deferral.
         /// </summary>
         public virtual void Update(TModel source) {
-            MappingHelper.Map(source, (TModel)this, Types.IncludeLevelType.Include1Level);
+            MappingHelper.Map(source, (TModel)this, Types.IncludeLevelType.Basic);
         }
     }
 

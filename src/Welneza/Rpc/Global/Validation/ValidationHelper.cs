@@ -52,7 +52,7 @@ namespace Welneza.Rpc.Global.Validation
             });
         }
 
-        public static EntityValidationResult ValidateEntity<T>(T entity) where T : class
+        public static EntityValidationResult ValidateEntity<T>(this T entity) where T : class
         {
             return new EntityValidator<T>().Validate(entity);
         }
@@ -72,14 +72,14 @@ namespace Welneza.Rpc.Global.Validation
         }
 
         /// <summary>
-        /// A single error is returned bare, while two or more become bullet lines joined by
-        /// newlines.
+        /// A single error is returned bare at the top, while nested errors, and two or more, become
+        /// bullet lines joined by newlines.
         /// </summary>
         private static string GetUserMessage(IList<ValidationResult> validationResults, string prefix = "")
         {
             // The prefix indents nested bullets; a composite inside a composite gets three more
             // spaces per level.
-            return validationResults.Count == 1 ? GetUserMessage(validationResults.First()) : string.Join(Environment.NewLine, validationResults.Select(vr => prefix + "• " + GetUserMessage(vr)));
+            return validationResults.Count == 1 && prefix.Length == 0 ? GetUserMessage(validationResults.First()) : string.Join(Environment.NewLine, validationResults.Select(vr => prefix + "• " + GetUserMessage(vr, prefix)));
         }
 
         private static string GetUserMessage(ValidationResult validationResult, string prefix = "")

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
@@ -38,8 +38,8 @@ namespace Bootstrapper4.Tests
                 factory.Close();
             }
 
-            Assert.Equal(new[] { "operation WCF:IEcho/Echo success", "operation WCF:IEcho/Echo fail" }, serviceLogger.Completed);
-            Assert.Equal(new[] { "dependency WCF:IEcho/Echo success", "dependency WCF:IEcho/Echo fail" }, clientLogger.Completed);
+            Assert.Equal(new[] { "operation WCF:IEcho/Echo: success", "operation WCF:IEcho/Echo: fail" }, serviceLogger.Lines.Where(l => l.StartsWith("operation")));
+            Assert.Equal(new[] { "dependency WCF:IEcho/Echo: success", "dependency WCF:IEcho/Echo: fail" }, clientLogger.Lines.Where(l => l.StartsWith("dependency")));
         }
 
         private static int FreePort()
@@ -62,49 +62,6 @@ namespace Bootstrapper4.Tests
         public class EchoService : IEcho
         {
             public string Echo(string text) => text == "fail" ? throw new FaultException("failed on request") : text;
-        }
-
-        private class RecordingLogger : ILogger
-        {
-            public List<string> Completed { get; } = new List<string>();
-
-            public LogLevel? LogFilter => null;
-
-            public void Trace(LogLevel logLevel, string message, IDictionary<string, string> properties) { }
-
-            public void Event(LogLevel logLevel, string eventName, IDictionary<string, string> properties, IDictionary<string, double> metrics) { }
-
-            public void Exception(LogLevel logLevel, string message, Exception exc, IDictionary<string, string> properties, IDictionary<string, double> metrics) { }
-
-            public ILoggerOperation StartOperation(ILogOperation logOperation) => new Operation(this, "operation " + logOperation.OperationName);
-
-            public ILoggerOperation StartDependency(ILogDependency logDependency) => new Operation(this, $"dependency {logDependency.Type}:{logDependency.Name}");
-
-            public void Flush() { }
-
-            private class Operation : ILoggerOperation
-            {
-                private readonly RecordingLogger _logger;
-                private readonly string _name;
-
-                public Operation(RecordingLogger logger, string name)
-                {
-                    _logger = logger;
-                    _name = name;
-                }
-
-                public void Fail(long durationMs, string result, IDictionary<string, double> extraMetrics = null, IDictionary<string, object> extraProperties = null) => Add("fail");
-
-                public void Success(long durationMs, string result, IDictionary<string, double> extraMetrics = null, IDictionary<string, object> extraProperties = null) => Add("success");
-
-                private void Add(string result)
-                {
-                    lock (_logger.Completed)
-                    {
-                        _logger.Completed.Add(_name + " " + result);
-                    }
-                }
-            }
         }
     }
 }

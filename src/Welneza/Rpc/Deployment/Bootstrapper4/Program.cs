@@ -5,6 +5,8 @@ using CommandLine;
 using log4net;
 using Welneza.Common.Utility.Extensions;
 using Welneza.Common.Utility.Helpers;
+using Welneza.Rpc.Global.Helpers;
+using Welneza.Rpc.Logging;
 
 namespace Welneza.Rpc.Deployment.Bootstrapper4
 {
@@ -32,6 +34,7 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
         {
             Launcher = options.Launcher;
             Log4NetHelper.Initialize(options.Debug);
+            Factory.SetSingleton<ILogConfiguration>(() => new Configuration.LogConfiguration());
             AppDomain.CurrentDomain.UnhandledException += (s, e) => Log.Fatal("Unhandled exception.", e.ExceptionObject as Exception);
             var application = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
             application.DispatcherUnhandledException += (s, e) => Log.Error("Unhandled exception.", e.Exception);

@@ -99,6 +99,13 @@ namespace Bootstrapper4.Tests
             Assert.Equal(new[] { "Name: Bolt -> Nut", "Parent: Box -> Crate" },
                 changes.ChangedProperties.Select(c => $"{c.PropertyName}: {c.OldValue} -> {c.NewValue}"));
             Assert.False(original.GetChanges(original).IsChanged);
+
+            var log = new Welneza.Rpc.Global.Model.ActivityLog();
+            var notified = new List<string>();
+            log.PropertyChanged += (s, e) => notified.Add(e.PropertyName);
+            log.Username = "jan";
+            log.Username = "jan";
+            Assert.Equal(new[] { "Username" }, notified);
         }
     }
 }

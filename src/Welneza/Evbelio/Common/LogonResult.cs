@@ -39,6 +39,9 @@ namespace Welneza.Evbelio.Common
     RequireAuthenticatorRegistration,
 
     [XmlEnum("invalid-authenticator-code")]
-    InvalidAuthenticatorCode
+    InvalidAuthenticatorCode,
+
+    [XmlEnum("invalid-credentials")]
+    InvalidCredentials
   }
 }

@@ -11,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using log4net;
 using Welneza.Common.Utility;
+using Welneza.Common.Utility.Async;
 using SslPolicyErrors = System.Net.Security.SslPolicyErrors;
 
 namespace Welneza.Evbelio.Protocol.Network
@@ -226,11 +227,10 @@ namespace Welneza.Evbelio.Protocol.Network
             CheckDisposed();
             try
             {
-                // Through ContinueWith, the outcome of the handshake becomes a completed task
-                // whatever happened, so errors from the handshake do not reach this catch. The
-                // token cancels only the continuation.
+                // A refused certificate or a failed handshake throws here. The token stops the
+                // wait, not the handshake.
                 await _sslStream.AuthenticateAsClientAsync(certificateSubject)
-                                .ContinueWith(t => false, cancellationToken)
+                                .WithCancellationAsync(cancellationToken)
                                 .ConfigureAwait(false);
             }
             catch (Exception e)

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Security;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Threading.Tasks;
 using log4net;
 using Welneza.Evbelio.Common;
@@ -42,9 +43,9 @@ namespace Welneza.Evbelio.Protocol.Network
 
         public void Start()
         {
-            _baseListener.Start();
             _baseListener.ConnectionEstablished += OnConnectionEstablished;
             _baseListener.ConnectionClosed += OnConnectionClosed;
+            _baseListener.Start();
         }
 
         public void Stop(bool closeAllConnections, bool closeImmediately)
@@ -73,7 +74,7 @@ namespace Welneza.Evbelio.Protocol.Network
 
                 try
                 {
-                    X509Certificate2 certificate = await _certificateProvider.GetCertificateAsync().ConfigureAwait(false);
+                    X509Certificate2 certificate = await _certificateProvider.GetCertificateAsync(CancellationToken.None).ConfigureAwait(false);
                     protectedConnection = connection.InitializeServer(certificate, AllowInsecureConnections) ? connection : e.Connection;
                 }
                 catch (Exception) when (protectedConnection != null)

@@ -95,13 +95,12 @@ namespace Welneza.Evbelio.Protocol.Protocol
         public int IndexOf(byte item)
         {
             // The search covers the whole data area up to the end of the array, not just bytes
-            // actually filled. The index returned is an absolute array index, not a data index
-            // usable with the indexer.
+            // actually filled. The index returned is a data index, usable with the indexer.
             for (var i = DataOffset; i < _buffer.Length; i++)
             {
                 if (_buffer[i] == item)
                 {
-                    return i;
+                    return i - DataOffset;
                 }
             }
 

@@ -20,7 +20,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         private readonly IDictionary<Guid, LongRunningCommand> _activeCommands = new Dictionary<Guid, LongRunningCommand>();
         private readonly NotificationHandlers _notificationHandlers = new NotificationHandlers();
 
-        public IList<Evbelio.Protocol.ProtocolHandlers.IProtocolDispatcher> ProtocolDispatchers { get; set; } = new List<Evbelio.Protocol.ProtocolHandlers.IProtocolDispatcher>();
+        public IList<Evbelio.Protocol.ProtocolHandlers.IProtocolDispatcher> ProtocolDispatchers { get; set; } = new List<Evbelio.Protocol.ProtocolHandlers.IProtocolDispatcher> { new Evbelio.Protocol.ProtocolHandlers.DefaultProtocolDispatcher() };
 
         public DateTime CreationTimestampUtc { get; } = DateTime.UtcNow;
 
@@ -42,7 +42,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 if (_pingInterval != value)
                 {
                     _pingInterval = value;
-                    Common.Utility.Async.TaskHelper.IgnoreTask(ResetPingTimerAsync());  // start persistent timer if needed
+                    global::Welneza.Common.Utility.Async.TaskHelper.IgnoreTask(ResetPingTimerAsync());  // start persistent timer if needed
                 }
             }
         }
@@ -222,7 +222,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         protected override async Task OnDisconnectedAsync()
         {
             await CancelCommandsAsync().ConfigureAwait(false);
-            Common.Utility.Async.TaskHelper.IgnoreTask(ResetPingTimerAsync());
+            global::Welneza.Common.Utility.Async.TaskHelper.IgnoreTask(ResetPingTimerAsync());
             await base.OnDisconnectedAsync().ConfigureAwait(false);
         }
 
@@ -335,7 +335,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                                         progressHandler.ProgressChanged += longRunningCommand.ProgressEventHandler = (s, evt) =>
                                         {
                                             // return notification with progress info, until canceled
-                                            Common.Utility.Async.TaskHelper.IgnoreTask(SendProgressNotificationAsync(new Evbelio.Protocol.Notifications.ProgressNotification
+                                            global::Welneza.Common.Utility.Async.TaskHelper.IgnoreTask(SendProgressNotificationAsync(new Evbelio.Protocol.Notifications.ProgressNotification
                                             {
                                                 CommandId = commandId,
                                                 Progress = evt.Progress,
@@ -353,7 +353,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                                         // send a progress notification if the client is still connected
                                         if (Connection.IsConnected)
                                         {
-                                            Common.Utility.Async.TaskHelper.IgnoreTask(SendProgressNotificationAsync(new Evbelio.Protocol.Notifications.ProgressNotification
+                                            global::Welneza.Common.Utility.Async.TaskHelper.IgnoreTask(SendProgressNotificationAsync(new Evbelio.Protocol.Notifications.ProgressNotification
                                             {
                                                 CommandId = commandId,
                                                 CommandResult = evt.Result
@@ -425,13 +425,13 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 {
                     if (!_activeCommands.TryGetValue(commandId, out command))
                     {
-                        logContext.Trace(Rpc.Logging.LogLevel.Warning, $"Command {commandId:N} is requested to stop, but is not active.", verboseFallback: false);
+                        logContext.Trace(Rpc.Logging.LogLevel.Warning, $"Command {commandId:N} is requested to stop, but is not active.");
                         EvbelioCommandHelper.SetResult(xmlResponse, "ok");
                         return;
                     }
                     _activeCommands.Remove(commandId);
                 }
-                logContext.Trace(Rpc.Logging.LogLevel.Verbose, $"Stopping command {commandId:N}.", verboseFallback: false);
+                logContext.Trace(Rpc.Logging.LogLevel.Verbose, $"Stopping command {commandId:N}.");
                 await command.Command.StopAsync().ConfigureAwait(false);
                 EvbelioCommandHelper.SetResult(xmlResponse, "ok");
             }
@@ -712,7 +712,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         public async Task SendNotificationAsync(EvbelioAddress destination, Evbelio.Protocol.Notifications.IPortalNotification notification, Func<bool> condition = null)
         {
             var xmlNotification = notification.CreateNotification();
-            var isDefaultNotification = Common.Utility.Helpers.ReflectionHelper.GetAttributes<Evbelio.Protocol.Notifications.NotificationAttribute>(notification.GetType(), inherit: true)
+            var isDefaultNotification = global::Welneza.Common.Utility.Helpers.ReflectionHelper.GetAttributes<Evbelio.Protocol.Notifications.NotificationAttribute>(notification.GetType(), inherit: true)
                 .Any(na => !na.RequireRegistration);
             await SendNotificationAsync(destination, xmlNotification, alwaysSend: isDefaultNotification, condition: condition).ConfigureAwait(false);
         }
@@ -802,7 +802,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 throw new ArgumentException("Type '" + notificationType.FullName + "' doesn't implement the default constructor.", nameof(notificationType));
             }
 
-            var notificationAttributes = Common.Utility.Helpers.ReflectionHelper.GetAttributes<Evbelio.Protocol.Notifications.NotificationAttribute>(notificationType, inherit: false);
+            var notificationAttributes = global::Welneza.Common.Utility.Helpers.ReflectionHelper.GetAttributes<Evbelio.Protocol.Notifications.NotificationAttribute>(notificationType, inherit: false);
             if (notificationAttributes == null || !notificationAttributes.Any())
             {
                 throw new ArgumentException("Type '" + notificationType.FullName + "' doesn't have the Notification attribute.", nameof(notificationType));

@@ -142,7 +142,8 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 				// Stored so that later calls to WaitForConnectionAsync complete at once.
 				_notification = notification;
 				foreach (var taskCompletionSource in _completionTasks)
-					taskCompletionSource.SetResult(_notification);
+					taskCompletionSource.TrySetResult(_notification);
+				_completionTasks.Clear();
 			}
 
 			return Task.FromResult(true);
@@ -166,7 +167,8 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 				// result.
 				var exception = new AuthorizedConnectException(notification.Code == "invalid-credentials" ? LogonResult.InvalidCredentials : LogonResult.Unknown);
 				foreach (var taskCompletionSource in _completionTasks)
-					taskCompletionSource.SetException(exception);
+					taskCompletionSource.TrySetException(exception);
+				_completionTasks.Clear();
 			}
 
 			// The connection is disposed after waiters are failed, so they see the logon error
@@ -193,7 +195,8 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 				// waiter.
 				var exception = new AuthorizedConnectException(notification.Result, notification.FailedLoginAttempts, notification.UnlockUtc);
 				foreach (var taskCompletionSource in _completionTasks)
-					taskCompletionSource.SetException(exception);
+					taskCompletionSource.TrySetException(exception);
+				_completionTasks.Clear();
 			}
 
 			// Same order as for a generic error: fail the waiters, then drop the connection.

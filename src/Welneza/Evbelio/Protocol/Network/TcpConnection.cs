@@ -143,44 +143,56 @@ namespace Welneza.Evbelio.Protocol.Network
 
             public override int Read(byte[] buffer, int offset, int size)
             {
-                return Observe(() => base.Read(buffer, offset, size));
+                try
+                {
+                    return Observed(base.Read(buffer, offset, size));
+                }
+                catch (Exception e) when (Failed(e))
+                {
+                    throw;
+                }
             }
 
             public override int EndRead(IAsyncResult asyncResult)
             {
-                return Observe(() => base.EndRead(asyncResult));
+                try
+                {
+                    return Observed(base.EndRead(asyncResult));
+                }
+                catch (Exception e) when (Failed(e))
+                {
+                    throw;
+                }
             }
 
             public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
             {
                 try
                 {
-                    var result = await base.ReadAsync(buffer, offset, count, cancellationToken).ConfigureAwait(false);
-                    if (result == 0)
-                        _connection.OnClosed();
-                    return result;
+                    return Observed(await base.ReadAsync(buffer, offset, count, cancellationToken).ConfigureAwait(false));
                 }
-                catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                catch (Exception e) when (Failed(e))
                 {
-                    _connection.OnClosed();
                     throw;
                 }
             }
 
-            private int Observe(Func<int> read)
+            private int Observed(int result)
             {
-                try
-                {
-                    var result = read();
-                    if (result == 0)
-                        _connection.OnClosed();
-                    return result;
-                }
-                catch (Exception e) when (e is IOException || e is ObjectDisposedException)
-                {
+                if (result == 0)
                     _connection.OnClosed();
-                    throw;
-                }
+                return result;
+            }
+
+            /// <summary>
+            /// Tells the connection of a read that failed because the socket is gone; never
+            /// catches the exception.
+            /// </summary>
+            private bool Failed(Exception e)
+            {
+                if (e is IOException || e is ObjectDisposedException)
+                    _connection.OnClosed();
+                return false;
             }
         }
     }

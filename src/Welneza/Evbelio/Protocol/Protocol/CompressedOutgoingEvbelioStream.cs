@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.IO.Compression;
 using Welneza.Evbelio.Protocol.Utility;
@@ -17,7 +16,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
             : base(stream, ns, maxChunkSize, maxNagleDelayInMs, maxNagleSize, false, throttle)
         {
             if (compression == StreamCompression.PerStream)
-                _deflater = new DeflateStream(new Deflated(this), CompressionMode.Compress, true);
+                _deflater = new DeflateStream(new DelegateStream(null, WriteData), CompressionMode.Compress, true);
         }
 
         public override void Write(byte[] buffer, int offset, int count)
@@ -62,45 +61,6 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 lock (_deflaterLock)
                     _deflater.Dispose();
             }
-        }
-
-        /// <summary>
-        /// Takes the deflated data into blocks.
-        /// </summary>
-        private sealed class Deflated : Stream
-        {
-            private readonly CompressedOutgoingEvbelioStream _owner;
-
-            public Deflated(CompressedOutgoingEvbelioStream owner)
-            {
-                _owner = owner;
-            }
-
-            public override bool CanRead => false;
-
-            public override bool CanSeek => false;
-
-            public override bool CanWrite => true;
-
-            public override long Length => throw new NotSupportedException();
-
-            public override long Position
-            {
-                get => throw new NotSupportedException();
-                set => throw new NotSupportedException();
-            }
-
-            public override void Write(byte[] buffer, int offset, int count) => _owner.WriteData(buffer, offset, count);
-
-            public override void Flush()
-            {
-            }
-
-            public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
-
-            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-
-            public override void SetLength(long value) => throw new NotSupportedException();
         }
     }
 }

@@ -82,7 +82,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 lock (_chunks)
                 {
                     if ((flags & BaseEvbelioConnection.StreamCompressedFlag) != 0 && _inflater == null)
-                        _inflater = new DeflateStream(new ReceivedData(this), CompressionMode.Decompress);
+                        _inflater = new DeflateStream(new DelegateStream(ReadReceived, null), CompressionMode.Decompress);
                     _chunks.Enqueue(data);
                     Monitor.PulseAll(_chunks);
                 }
@@ -139,45 +139,6 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 _currentOffset += n;
                 return n;
             }
-        }
-
-        /// <summary>
-        /// The received data as it came, for the inflater of a compressed stream.
-        /// </summary>
-        private sealed class ReceivedData : Stream
-        {
-            private readonly IncomingEvbelioStream _owner;
-
-            public ReceivedData(IncomingEvbelioStream owner)
-            {
-                _owner = owner;
-            }
-
-            public override bool CanRead => true;
-
-            public override bool CanSeek => false;
-
-            public override bool CanWrite => false;
-
-            public override long Length => throw new NotSupportedException();
-
-            public override long Position
-            {
-                get => throw new NotSupportedException();
-                set => throw new NotSupportedException();
-            }
-
-            public override int Read(byte[] buffer, int offset, int count) => _owner.ReadReceived(buffer, offset, count);
-
-            public override void Flush()
-            {
-            }
-
-            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-
-            public override void SetLength(long value) => throw new NotSupportedException();
-
-            public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
         }
     }
 }

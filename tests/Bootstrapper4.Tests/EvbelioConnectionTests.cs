@@ -317,18 +317,22 @@ namespace Bootstrapper4.Tests
                 EvbelioCommandHelper.SetResult(response, "ok");
                 return Task.FromResult(true);
             });
-            _serverHandlers.AddCommandHandler(null, "AutoUpdate", (command, response, connection, source) =>
+            _serverHandlers.AddCommandHandler(null, "AutoUpdate", async (command, response, connection, source) =>
             {
+                await Task.Delay(200);
                 EvbelioCommandHelper.AddAttribute(EvbelioCommandHelper.AddElement(response, "release"), "version", EvbelioCommandHelper.GetStringFromNode(command, "application") + "-2.1");
                 EvbelioCommandHelper.SetResult(response, "ok");
-                return Task.FromResult(true);
+                return true;
             });
             await ConnectAsync();
 
             var authorized = await _client.SendCommandAsync(Peer, new AuthorizeCommand("jan", "secret"));
             var refused = new AuthorizeCommand("jan", "wrong");
             await Assert.ThrowsAsync<EvbelioCommandException>(() => _client.SendCommandAsync(Peer, refused));
-            var update = await _client.SendCommandAsync(Peer, new AutoUpdateCommand { UpdateUrl = "https://updates.invalid/", Application = "hmi" });
+            var update = new AutoUpdateCommand { UpdateUrl = "https://updates.invalid/", Application = "hmi" };
+            var updating = _client.SendCommandAsync(Peer, update);
+            Assert.Throws<InvalidOperationException>(() => update.Application = "other");
+            await updating;
 
             Assert.Equal(LogonResult.Success, authorized.Result);
             Assert.Equal("t-1", authorized.Token);

@@ -80,6 +80,7 @@ namespace Welneza.Evbelio.Protocol.Commands
         {
             _evbelioConnection = evbelioConnection;
             _destination = destination;
+            IsExecuting = true;
             return GetCommandXmlAsync(evbelioConnection, destination);
         }
 

@@ -25,9 +25,13 @@ namespace Bootstrapper4.Tests
                 }
 
                 Assert.InRange(runs, 1, 3);
-                var whileTriggering = runs;
                 Thread.Sleep(700);
-                Assert.Equal(whileTriggering + 1, runs);
+                var settled = runs;
+                delayed.TriggerDelayedAction();
+                Thread.Sleep(100);
+                Assert.Equal(settled, runs);
+                Thread.Sleep(500);
+                Assert.Equal(settled + 1, runs);
             }
         }
 

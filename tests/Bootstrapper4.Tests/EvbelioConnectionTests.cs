@@ -431,15 +431,12 @@ namespace Bootstrapper4.Tests
             await ConnectAsync();
             var data = new byte[100000];
 
+            _client.StreamThrottle.ThrottleBytesPerSec = 200000;
             var watch = Stopwatch.StartNew();
             await _client.SendCommandAsync(Peer, new UploadCommand(data, StreamCompression.None));
-            var unthrottled = watch.Elapsed.TotalSeconds;
-            _client.StreamThrottle.ThrottleBytesPerSec = 200000;
-            watch.Restart();
-            await _client.SendCommandAsync(Peer, new UploadCommand(data, StreamCompression.None));
 
-            Assert.InRange(watch.Elapsed.TotalSeconds, 0.35, 5);
-            Assert.True(watch.Elapsed.TotalSeconds > 2 * unthrottled);
+            // 100,000 bytes at 200,000 bytes a second take half a second.
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0.4, 5);
         }
     }
 }

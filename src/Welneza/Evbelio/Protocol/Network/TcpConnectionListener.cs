@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Welneza.Common.Utility.Async;
 
 namespace Welneza.Evbelio.Protocol.Network
 {
@@ -45,7 +46,7 @@ namespace Welneza.Evbelio.Protocol.Network
         public void Start()
         {
             _listener.Start();
-            AcceptAsync().ContinueWith(t => _ = t.Exception, TaskContinuationOptions.OnlyOnFaulted);
+            AcceptAsync().IgnoreTask();
         }
 
         public void Stop(bool closeAllConnections, bool closeImmediately)

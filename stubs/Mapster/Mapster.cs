@@ -1,6 +1,6 @@
 // Stand-in for the Mapster package, which has no version usable on net48 here. Only what
 // MappingHelper and IgnoreForMappingAttribute call: same-name property copy into settable
-// properties, deep (nested objects and collections), ignore attributes, null values copied,
+// properties, deep (nested objects, collections and dictionaries), ignore attributes, null values copied,
 // preserved references within one map, after-mapping hooks, config clones, map-to-new and
 // map-to-target functions. No Adapt/ProjectTo extensions: MappingHelper shadows them.
 using System;
@@ -197,6 +197,18 @@ namespace Mapster
 
         private object MapCollection(IEnumerable items, Type targetType, object destination, Dictionary<object, object> references)
         {
+            if (items is IDictionary entries && targetType.IsGenericType && targetType.GetGenericArguments().Length == 2)
+            {
+                var types = targetType.GetGenericArguments();
+                var dictionary = (IDictionary)Activator.CreateInstance(targetType.IsInterface ? typeof(Dictionary<,>).MakeGenericType(types) : targetType);
+                foreach (DictionaryEntry entry in entries)
+                {
+                    dictionary[Map(entry.Key, types[0], types[0], null, references)] = Map(entry.Value, types[1], types[1], null, references);
+                }
+
+                return dictionary;
+            }
+
             var elementType = targetType.IsArray ? targetType.GetElementType() : targetType.IsGenericType ? targetType.GetGenericArguments()[0] : typeof(object);
             var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
             foreach (var item in items)

@@ -31,6 +31,8 @@ namespace Bootstrapper4.Tests
 
             public List<Guid> Links { get; set; } = new List<Guid>();
 
+            public List<string> Tags { get; set; } = new List<string>();
+
             public Part Parent { get; set; }
         }
 
@@ -99,6 +101,9 @@ namespace Bootstrapper4.Tests
             Assert.Equal(new[] { "Name: Bolt -> Nut", "Parent: Box -> Crate" },
                 changes.ChangedProperties.Select(c => $"{c.PropertyName}: {c.OldValue} -> {c.NewValue}"));
             Assert.False(original.GetChanges(original).IsChanged);
+
+            var tagged = new Part { Id = original.Id, Name = "Bolt", Links = { a, b }, Parent = original.Parent, Tags = { "new" } };
+            Assert.Equal("Tags", Assert.Single(tagged.GetChanges(original).ChangedProperties).PropertyName);
 
             var log = new Welneza.Rpc.Global.Model.ActivityLog();
             var notified = new List<string>();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Welneza.Rpc.Global.Attributes;
 using Welneza.Rpc.Global.EventArgs;
@@ -30,6 +31,8 @@ namespace Bootstrapper4.Tests
 
             public List<string> Lines { get; set; }
 
+            public Dictionary<string, int> Stock { get; set; }
+
             [IgnoreForBasicMapping]
             public string Remark { get; set; }
 
@@ -52,6 +55,8 @@ namespace Bootstrapper4.Tests
             public Customer Customer { get; set; }
 
             public string[] Lines { get; set; }
+
+            public IDictionary<string, int> Stock { get; set; }
 
             public string Remark { get; set; }
 
@@ -110,6 +115,17 @@ namespace Bootstrapper4.Tests
             Assert.Equal(OrderState.Closed, target.State);
             Assert.Equal("kept", target.Remark);
             Assert.Null(new Order().Map(target).Lines);
+        }
+
+        [Fact]
+        public void DictionariesAreMappedWithTheirEntries()
+        {
+            var order = new Order { Stock = new Dictionary<string, int> { ["bolt"] = 3, ["nut"] = 5 } };
+
+            var info = order.Map<Order, OrderInfo>();
+
+            Assert.NotSame(order.Stock, info.Stock);
+            Assert.Equal(order.Stock.OrderBy(e => e.Key), info.Stock.OrderBy(e => e.Key));
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace Bootstrapper4.Tests
             Assert.Equal("Neu", TranslationManager.Translate("Generic", "New"));
             Assert.Equal("copy", TranslationManager.Translate("generic", "DUPLICATE"));
             Assert.Equal("Neu", TranslationManager.Translate(null, "Generic:New"));
-            Assert.Null(TranslationManager.Translate("Generic", "Missing"));
+            Assert.Equal("Missing", TranslationManager.Translate("Generic", "Missing"));
             Assert.Equal("fallback", TranslationManager.Translate("Generic", "Missing", "fallback"));
             Assert.Equal("fallback", TranslationManager.Translate(string.Empty, null, "fallback"));
 

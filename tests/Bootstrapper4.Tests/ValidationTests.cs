@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Welneza.Rpc.Global.Validation;
+using Welneza.Rpc.Localization;
 using Welneza.Rpc.Global.Validation.Attributes;
 using Xunit;
 
@@ -62,6 +63,19 @@ namespace Bootstrapper4.Tests
                 "• Addresses",
                 "   • City: is required"), result.GetUserMessage());
             Assert.Equal("has more than 5 characters", ((IDataErrorInfo)customer)["Code"]);
+        }
+
+        [Fact]
+        public void ErrorsAreReportedWithoutTranslations()
+        {
+            TranslationManager.Translator = null;
+            var customer = new Customer { Name = "Jan", Code = "123456" };
+
+            var result = customer.ValidateEntity();
+
+            Assert.False(customer.IsValid());
+            Assert.NotEmpty(result.GetUserMessage());
+            Assert.NotEmpty(((IDataErrorInfo)customer)["Code"]);
         }
 
         [Fact]

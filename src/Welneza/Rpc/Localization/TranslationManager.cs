@@ -8,13 +8,19 @@ namespace Welneza.Rpc.Localization
         public static ISingleTranslator Translator { get; set; }
 
         /// <summary>
-        /// Null when there is no translation. Without a section the key reads "Section:Key".
+        /// The key as given when there is no translator or no translation; null for a null key.
+        /// Without a section the key reads "Section:Key".
         /// </summary>
         public static string Translate(string section, string key)
         {
+            return Translate(section, key, key);
+        }
+
+        public static string Translate(string section, string key, string defaultText)
+        {
             if (key == null)
             {
-                return null;
+                return defaultText;
             }
 
             if (section == null)
@@ -24,12 +30,7 @@ namespace Welneza.Rpc.Localization
                 key = key.Substring(separator + 1);
             }
 
-            return Translator?.Translate(section, key);
-        }
-
-        public static string Translate(string section, string key, string defaultText)
-        {
-            return Translate(section, key) ?? defaultText;
+            return Translator?.Translate(section, key) ?? defaultText;
         }
     }
 }

@@ -143,11 +143,10 @@ namespace Welneza.Rpc.Global.Helpers
                         var originalCollectionMoved = originalCollectionEnumerator.MoveNext();
                         var originalValueMoved = originalValueEnumerator.MoveNext();
 
-                        // A length difference sets changed but adds no entry to changedProperties,
-                        // so IsChanged can be true with nothing listed.
                         if (originalCollectionMoved != originalValueMoved)
                         {
                             // Amount of items changed.
+                            CreateDescription(parent ?? self, changedProperties, propertyName, selfValue, originalValue);
                             changed = true;
                         }
 

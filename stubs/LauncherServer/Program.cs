@@ -1,10 +1,12 @@
 // Stand-in for the deployment server, which is outside this project: it serves the *.zip files
 // of one folder as instances over IWcfLauncher and IWcfLauncherStreams, with the project's own
-// bindings, at the addresses LauncherProxy calls, and answers WS-Discovery probes.
+// bindings, at the addresses LauncherProxy calls, and answers WS-Discovery probes with this
+// machine's host name.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
@@ -29,7 +31,7 @@ namespace LauncherServer
             }
 
             var port = args.Length > 1 ? int.Parse(args[1]) : 8000;
-            var launcherUri = new Uri($"net.tcp://localhost:{port}/{WcfHelper.GetWcfAgentId(typeof(IWcfLauncher))}");
+            var launcherUri = new Uri($"net.tcp://{Dns.GetHostName()}:{port}/{WcfHelper.GetWcfAgentId(typeof(IWcfLauncher))}");
             var logging = new WcfLoggingBehavior(() => new LogContext(new ConsoleLogger(), LogLevel.Information, true));
             using (var host = new ServiceHost(new LauncherService(args[0])))
             {

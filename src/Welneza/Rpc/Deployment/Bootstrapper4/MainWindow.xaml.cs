@@ -48,6 +48,8 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
 
         public MainWindow(bool isInteractive, bool isReset)
         {
+            ScanServerCommand = new AsyncCommand(ct => AddAgentAsync(_model.GetManualServer(), ct), () => _model?.GetManualServer() != null);
+            ExecuteCommand = new AsyncCommand(ct => OpenInstanceAsync(_model.SelectedInstance, ct), () => _model?.SelectedInstance != null);
             InitializeComponent();
             _behaviors = new List<IEndpointBehavior> { new WcfLoggingBehavior(() => new LogContext(_logConfiguration)) };
             _model = (MainWindowModel)DataContext;
@@ -63,9 +65,6 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
                 isInteractive = true;
             }
             _model.IsInteractive = isInteractive || string.IsNullOrEmpty(_model.Configuration.Default?.Instance);
-
-            ScanServerCommand = new AsyncCommand(ct => AddAgentAsync(_model.GetManualServer(), ct), () => _model.GetManualServer() != null);
-            ExecuteCommand = new AsyncCommand(ct => OpenInstanceAsync(_model.SelectedInstance, ct), () => _model.SelectedInstance != null);
 
             CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, OnCloseWindow));
             CommandBindings.Add(new CommandBinding(SystemCommands.MaximizeWindowCommand, OnMaximizeWindow, OnCanResizeWindow));
@@ -438,7 +437,7 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
             }
 
             var builder = new StringBuilder();
-            builder.Append("-l " + (Program.Launcher ?? typeof(Program).Assembly.Location));
+            builder.Append("-l \"" + (Program.Launcher ?? typeof(Program).Assembly.Location) + "\"");
             var arguments = Environment.GetCommandLineArgs();
             var argsIndex = arguments.IndexOf(c => "--args".Equals(c, StringComparison.OrdinalIgnoreCase));
             var argsList = new List<string>(argsIndex < 0 ? Enumerable.Empty<string>() : arguments.Skip(argsIndex + 1)) { $"--server {instance.ServerId}" };

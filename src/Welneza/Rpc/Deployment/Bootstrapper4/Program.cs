@@ -38,7 +38,8 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
             AppDomain.CurrentDomain.UnhandledException += (s, e) => Log.Fatal("Unhandled exception.", e.ExceptionObject as Exception);
             var application = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
             application.DispatcherUnhandledException += (s, e) => Log.Error("Unhandled exception.", e.Exception);
-            return application.Run(new MainWindow(options.Interactive, options.Reset));
+            application.Startup += (s, e) => new MainWindow(options.Interactive, options.Reset).Show();
+            return application.Run();
         }
 
         public class Options

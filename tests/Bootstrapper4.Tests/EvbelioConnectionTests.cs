@@ -10,6 +10,7 @@ using Welneza.Evbelio.Common;
 using Welneza.Evbelio.Protocol.Commands;
 using Welneza.Evbelio.Protocol.Data;
 using Welneza.Evbelio.Protocol.Network;
+using Welneza.Evbelio.Protocol.NotificationHandlers;
 using Welneza.Evbelio.Protocol.Notifications;
 using Welneza.Evbelio.Protocol.Protocol;
 using Welneza.Evbelio.Protocol.ProtocolHandlers;
@@ -138,6 +139,7 @@ namespace Bootstrapper4.Tests
             Assert.Equal("cba", _client.SendCommand(Peer, new TextCommand("Reverse", "abc")).Reply);
             Assert.Equal("ABC", (await _client.SendCommandAsync(Peer, new TextCommand("Upper", "abc"))).Reply);
             Assert.Equal("hi", (await _client.SendCommandAsync(Peer, new TextCommand("Echo", "hi", "Tests"))).Reply);
+            Assert.True(_client.Connection.BytesWritten > 0);
 
             var denied = await Assert.ThrowsAsync<EvbelioCommandException>(() => _client.SendCommandAsync(Peer, new TextCommand("Echo", "deny", "Tests")));
             Assert.Equal("denied", denied.ResultCode);
@@ -172,6 +174,24 @@ namespace Bootstrapper4.Tests
             await _client.SendCommandAsync(Peer, new PingCommand());
 
             Assert.Equal(new[] { "first" }, received);
+        }
+
+        [Fact]
+        public async Task CallerCodeRunsOffTheReceivePath()
+        {
+            await ConnectAsync();
+            var answered = new TaskCompletionSource<PingCommand>();
+            await _client.RegisterNotificationAsync(Peer, typeof(ConnectionChangedNotification), async (connection, source, destination, notification) =>
+            {
+                answered.TrySetResult(await _client.SendCommandAsync(source, new PingCommand { Timeout = TimeSpan.FromSeconds(2) }));
+                return true;
+            });
+
+            var ping = await _client.SendCommandAsync(Peer, new PingCommand { Timeout = TimeSpan.FromSeconds(2) });
+            Assert.False(ping.IsExecuting);
+            _client.SendCommand(Peer, new PingCommand { Timeout = TimeSpan.FromSeconds(2) });
+            await _server.SendNotificationAsync(Peer, new ConnectionChangedNotification { Client = new Client { Name = "x", Address = new EvbelioAddress(7) } });
+            await WaitUntilAsync(() => answered.Task.IsCompleted);
         }
 
         /// <summary>
@@ -218,7 +238,10 @@ namespace Bootstrapper4.Tests
         public async Task LongRunningCommandsReportProgressAndStop()
         {
             _serverHandlers.AddCommandHandler(null, "Count", typeof(CountHandler));
-            await ConnectAsync();
+            // A second dispatcher holding the progress handler beside the connection's own.
+            var progressHandlers = new ProtocolDispatcher();
+            progressHandlers.AddNotificationHandler<ProgressNotificationHandler>();
+            await ConnectAsync(c => c.ProtocolDispatchers.Add(progressHandlers));
             CountHandler.Stops.Clear();
 
             var counting = new TextCommand("Count", "4");
@@ -236,6 +259,22 @@ namespace Bootstrapper4.Tests
             _server.Connection.Close(true);
             Assert.Equal("canceled", (await Assert.ThrowsAsync<EvbelioCommandException>(() => dropped.WaitForCompletionAsync())).ResultCode);
             await WaitUntilAsync(() => CountHandler.Stops.Count == 2);
+        }
+
+        [Fact]
+        public async Task CancelledWaitStopsTheCommand()
+        {
+            _serverHandlers.AddCommandHandler(null, "Count", typeof(CountHandler));
+            await ConnectAsync();
+            CountHandler.Stops.Clear();
+            var endless = await _client.SendCommandAsync(Peer, new TextCommand("Count", "0"));
+
+            using (var cancellation = new CancellationTokenSource(100))
+            {
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => endless.WaitForCompletionAsync(cancellation.Token));
+            }
+
+            await WaitUntilAsync(() => CountHandler.Stops.Count == 1);
         }
 
         public class GetInfoCommand : BasePortalCommand
@@ -354,6 +393,32 @@ namespace Bootstrapper4.Tests
 
             await WaitUntilAsync(() => logger.Lines.Count(l => l == "dependency Evbelio:CMD:Ping: success") >= 2);
             _client.PingInterval = TimeSpan.Zero;
+        }
+
+        [Fact]
+        public async Task PingsEndWithTheConnection()
+        {
+            // The logger reaches the receive path too, where a drop is handled.
+            var logger = new RecordingLogger();
+            using (new LogContext(logger, LogLevel.Information, true))
+            {
+                await ConnectAsync();
+                _client.PingInterval = TimeSpan.FromMilliseconds(50);
+            }
+
+            Func<int> pings = () =>
+            {
+                lock (logger.Lines)
+                    return logger.Lines.Count(l => l.StartsWith("dependency Evbelio:CMD:Ping"));
+            };
+            await WaitUntilAsync(() => pings() >= 1);
+            _server.Connection.Close(true);
+            await WaitUntilAsync(() => !_client.IsConnected);
+            await Task.Delay(200);
+            var afterDrop = pings();
+            await Task.Delay(500);
+
+            Assert.Equal(afterDrop, pings());
         }
 
         public class UploadCommand : BasePortalCommand

@@ -29,7 +29,7 @@ namespace Welneza.Evbelio.Protocol.Commands
         /// Completes with the final result code; the WaitForCompletionAsync overloads treat
         /// anything but "ok" as a failure.
         /// </summary>
-        private readonly TaskCompletionSource<string> _commandCompletedTaskCompletionSource = new TaskCompletionSource<string>();
+        private readonly TaskCompletionSource<string> _commandCompletedTaskCompletionSource = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
         private readonly object _stopLock = new object();
         private readonly IList<Task> _backgroundTasks = new List<Task>();
 
@@ -150,16 +150,22 @@ namespace Welneza.Evbelio.Protocol.Commands
 
         public async Task WaitForCompletionAsync(CancellationToken cancellationToken)
         {
-            // Cancelling sends a stop to the server as well as ending the wait; without a
-            // command-id the stop does nothing.
-            using (cancellationToken.Register(() => { StopAsync().IgnoreTask("WaitForCompletionAsync"); }))
+            string result;
+            try
             {
-                var result = await _commandCompletedTaskCompletionSource.Task.WithCancellationAsync(cancellationToken).ConfigureAwait(false);
+                result = await _commandCompletedTaskCompletionSource.Task.WithCancellationAsync(cancellationToken).ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+                // Cancelling sends a stop to the server as well as ending the wait; without a
+                // command-id the stop does nothing.
+                StopAsync().IgnoreTask("WaitForCompletionAsync");
+                throw;
+            }
 
-                if (result != "ok")
-                {
-                    throw new EvbelioCommandException(this, result, null);
-                }
+            if (result != "ok")
+            {
+                throw new EvbelioCommandException(this, result, null);
             }
         }
 

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using log4net;
 
 namespace Welneza.Evbelio.Protocol.Network
@@ -210,6 +211,15 @@ namespace Welneza.Evbelio.Protocol.Network
             var wrapper = (AsyncResult) asyncResult;
             base.EndWrite(wrapper.NestedAsyncResult);
             Interlocked.Add(ref _bytesWritten, wrapper.Bytes);
+        }
+
+        /// <summary>
+        /// Goes through BeginWrite and EndWrite, which count the bytes; Mono's NetworkStream would
+        /// write past them.
+        /// </summary>
+        public override Task WriteAsync(byte[] buffer, int offset, int size, CancellationToken cancellationToken)
+        {
+            return Task.Factory.FromAsync(BeginWrite, EndWrite, buffer, offset, size, null);
         }
 
         #region Overrides of Object

@@ -19,8 +19,9 @@ namespace Welneza.Evbelio.Protocol.Protocol
     /// notifications and streams, as blocks. A block is a 14-byte header (type, flags, source,
     /// destination, block number or stream id, namespace length, payload length; big-endian),
     /// the UTF-8 namespace and the payload (UTF-8 XML, or stream data).
-    /// Start begins reading. Responses and notifications are handled one after the other, in the
-    /// order they arrive; commands each on their own.
+    /// Start begins reading. A response completes its command as it arrives, so before any
+    /// notification that follows it; notifications are handled one after the other, in the order
+    /// they arrive; commands each on their own.
     /// </summary>
     public abstract class BaseEvbelioConnection : DisposableBase
     {
@@ -228,12 +229,16 @@ namespace Welneza.Evbelio.Protocol.Protocol
                         _pendingCommands.TryGetValue(number, out pending);
                     if (pending != null)
                     {
+                        // Not behind the notifications: a notification handler may await a command.
                         var xmlResponse = ReadXml(flags, payload, ns);
-                        Enqueue(() =>
+                        try
                         {
                             pending.Complete(xmlResponse, null);
-                            return Task.CompletedTask;
-                        });
+                        }
+                        catch (Exception e)
+                        {
+                            _log.Error($"{this} - Unable to process a received block.", e);
+                        }
                     }
 
                     break;
@@ -252,8 +257,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         }
 
         /// <summary>
-        /// Responses and notifications run one after the other, so a response is processed before
-        /// a notification that followed it.
+        /// Notifications and the disconnect run one after the other, each to its end.
         /// </summary>
         private void Enqueue(Func<Task> action)
         {

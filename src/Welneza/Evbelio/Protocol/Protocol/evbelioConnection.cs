@@ -154,7 +154,8 @@ namespace Welneza.Evbelio.Protocol.Protocol
             {
                 var xmlCommand = await command.CreateCommandAsync(this, destination).ConfigureAwait(false);
 
-                var tsr = new TaskCompletionSource<T>();
+                // The caller resumes off the connection's receive path.
+                var tsr = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 
                 using (var logContext = new Rpc.Logging.LogContext())
                 using (var logDependency = logContext.StartDependency(DependencyLoglevel, "Evbelio", $"CMD:{xmlCommand.Name}", xmlCommand.OuterXml, destination.ToString()))
@@ -163,24 +164,22 @@ namespace Welneza.Evbelio.Protocol.Protocol
                     logDependency.AddProperty("Destination", destination);
                     try
                     {
-                        // The callback owns CleanUp on every path that reaches it. The outer catch
-                        // also calls CleanUp if creation, logging or the send throws, so CleanUp
-                        // can run twice when the awaited task faults.
+                        // The callback owns CleanUp on every path that reaches it, before the caller
+                        // resumes. The outer catch also calls CleanUp if creation, logging or the
+                        // send throws, so CleanUp can run twice when the awaited task faults.
                         var ar = (AsyncResult)BeginSendCommand(destination, xmlCommand, command.Timeout ?? DefaultCommandTimeout, ar2 =>
                         {
                             try
                             {
                                 var response = EndSendCommand(ar2);
                                 command.ProcessResponse(response);
+                                command.CleanUp();
                                 tsr.SetResult(command);
                             }
                             catch (Exception ex)
                             {
-                                tsr.SetException(ex);
-                            }
-                            finally
-                            {
                                 command.CleanUp();
+                                tsr.SetException(ex);
                             }
                         }, null);
 
@@ -217,7 +216,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
 
         /// <summary>
         /// Pending long-running commands and progress callbacks are cancelled before the ping loop
-        /// is reset and the base disconnect logic runs.
+        /// is stopped and the base disconnect logic runs.
         /// </summary>
         protected override async Task OnDisconnectedAsync()
         {
@@ -228,8 +227,8 @@ namespace Welneza.Evbelio.Protocol.Protocol
 
         /// <summary>
         /// Cancels any running ping loop before starting a new one, so at most one loop stays live
-        /// per connection. Setting PingInterval or disconnecting restarts the loop; an interval of
-        /// zero or less leaves no loop running.
+        /// per connection. Setting PingInterval restarts the loop; an interval of zero or less, or
+        /// a disconnected connection, leaves no loop running.
         /// </summary>
         private async Task ResetPingTimerAsync()
         {
@@ -242,7 +241,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
             {
                 var pingCancellationTokenSource = new CancellationTokenSource();
                 _pingCancellationTokenSource = pingCancellationTokenSource;
-                while (true)
+                while (!pingCancellationTokenSource.IsCancellationRequested && IsConnected)
                 {
                     try
                     {
@@ -258,8 +257,8 @@ namespace Welneza.Evbelio.Protocol.Protocol
 
                         if (remainingTimeToGo.TotalMilliseconds > 0)
                         {
-                            // Only a cancelled delay ends the loop. A failed ping below is logged
-                            // and the loop keeps going.
+                            // A cancelled delay ends the loop. A failed ping below is logged and
+                            // the loop keeps going while it is neither cancelled nor disconnected.
                             await Task.Delay(remainingTimeToGo, pingCancellationTokenSource.Token).ConfigureAwait(false);
                         }
                     }
@@ -535,8 +534,17 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 }
             }
 
+            // A protocol handler that several dispatchers hold, such as the progress handler, runs
+            // once.
+            var protocolHandlerTypes = new HashSet<Type>();
             foreach (var protocolNotificationHandler in ProtocolDispatchers.Select(disp => disp.GetNotificationHandler(evbelioNamespace, xmlNotification.Name)).Where(h => h != null).ToList())
             {
+                var handlerType = protocolNotificationHandler.GetType();
+                if (handlerType.IsDefined(typeof(ProtocolAttribute), false) && !protocolHandlerTypes.Add(handlerType))
+                {
+                    continue;
+                }
+
                 if (await protocolNotificationHandler.HandleNotificationAsync(xmlNotification, source, this).ConfigureAwait(false))
                 {
                     notificationHandled = true;

@@ -213,8 +213,8 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 			if (attribute == null)
 				throw new InvalidOperationException($"{typeof(T).FullName} should use a {nameof(ProtocolAttribute)} (or call override).");
 
-			AddNotificationHandler(attribute.Namespace, attribute.Mnemonic, (xmlNotification, source, evbelioConnection)
-				=> new T().HandleNotificationAsync(xmlNotification, source, evbelioConnection));
+			// By type, so the connection sees which protocol handler it is.
+			AddNotificationHandler(attribute.Namespace, attribute.Mnemonic, typeof(T));
 		}
 
 		/// <summary>

@@ -197,6 +197,7 @@ namespace Bootstrapper4.Tests
         /// <summary>
         /// Counts to its end in steps, reporting progress, until stopped.
         /// </summary>
+        [Protocol("Count")]
         public class CountHandler : IProtocolLongRunningWithProgressCommandHandler
         {
             public static readonly List<string> Stops = new List<string>();
@@ -237,7 +238,7 @@ namespace Bootstrapper4.Tests
         [Fact]
         public async Task LongRunningCommandsReportProgressAndStop()
         {
-            _serverHandlers.AddCommandHandler(null, "Count", typeof(CountHandler));
+            _serverHandlers.AddCommandHandler<CountHandler>();
             // A second dispatcher holding the progress handler beside the connection's own.
             var progressHandlers = new ProtocolDispatcher();
             progressHandlers.AddNotificationHandler<ProgressNotificationHandler>();
@@ -451,6 +452,54 @@ namespace Bootstrapper4.Tests
             {
                 Received = EvbelioCommandHelper.GetIntegerFromNode(xmlResponse, "received", -1);
             }
+        }
+
+        /// <summary>
+        /// Sends 200 KB to the caller once its answer, which names the stream, is out.
+        /// </summary>
+        public class DownloadHandler : IProtocolCommandHandler
+        {
+            public async Task<CommandResponse> HandleXmlCommandAsync(XmlElement command, XmlElement response, EvbelioConnection evbelioConnection, EvbelioAddress source)
+            {
+                var stream = await evbelioConnection.AllocateStreamAsync(source, "files", StreamCompression.PerStream);
+                EvbelioCommandHelper.AddAttribute(response, "stream-id", stream.StreamId);
+                EvbelioCommandHelper.SetResult(response, "ok");
+                return new CommandResponse(true, () =>
+                {
+                    using (var outgoing = new CompressedOutgoingEvbelioStream(stream, "files", 16384, 0, 0, StreamCompression.PerStream, null))
+                        outgoing.Write(new byte[204800], 0, 204800);
+                });
+            }
+        }
+
+        public class DownloadCommand : BasePortalCommand
+        {
+            public long Received { get; private set; }
+
+            protected override Task<XmlElement> GetCommandXmlAsync(EvbelioConnection evbelioConnection, EvbelioAddress destination)
+            {
+                return Task.FromResult(EvbelioCommandHelper.CreateCommand("Download"));
+            }
+
+            protected override void ProcessResponse(BaseEvbelioConnection evbelioConnection, EvbelioAddress source, XmlNode xmlResponse)
+            {
+                var copy = new System.IO.MemoryStream();
+                RegisterIncomingStream(evbelioConnection, source, EvbelioCommandHelper.GetIntegerFromNode(xmlResponse, "stream-id", 0)).CopyTo(copy);
+                Received = copy.Length;
+            }
+        }
+
+        [Fact]
+        public async Task AResponseReadsTheStreamThatFollowsIt()
+        {
+            _serverHandlers.AddCommandHandler(null, "Download", new DownloadHandler());
+            await ConnectAsync();
+
+            var download = _client.SendCommandAsync(Peer, new DownloadCommand());
+            var ping = download.ContinueWith(_ => _client.SendCommandAsync(Peer, new PingCommand { Timeout = TimeSpan.FromSeconds(2) })).Unwrap();
+            Assert.Same(ping, await Task.WhenAny(ping, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.Equal(204800, download.Result.Received);
+            await ping;
         }
 
         [Theory]

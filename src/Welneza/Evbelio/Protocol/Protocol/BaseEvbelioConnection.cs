@@ -19,9 +19,9 @@ namespace Welneza.Evbelio.Protocol.Protocol
     /// notifications and streams, as blocks. A block is a 14-byte header (type, flags, source,
     /// destination, block number or stream id, namespace length, payload length; big-endian),
     /// the UTF-8 namespace and the payload (UTF-8 XML, or stream data).
-    /// Start begins reading. A response completes its command as it arrives, so before any
-    /// notification that follows it; notifications are handled one after the other, in the order
-    /// they arrive; commands each on their own.
+    /// Start begins reading. A response completes its command off the reading at once, and the
+    /// notifications that follow it wait for that; notifications are handled one after the other,
+    /// in the order they arrive; commands each on their own.
     /// </summary>
     public abstract class BaseEvbelioConnection : DisposableBase
     {
@@ -229,16 +229,23 @@ namespace Welneza.Evbelio.Protocol.Protocol
                         _pendingCommands.TryGetValue(number, out pending);
                     if (pending != null)
                     {
-                        // Not behind the notifications: a notification handler may await a command.
+                        // Off the reading, so the command may read a stream that follows its
+                        // response, and not behind the notifications, since a notification handler
+                        // may await a command; later notifications wait for it.
                         var xmlResponse = ReadXml(flags, payload, ns);
-                        try
+                        var completion = Task.Run(() =>
                         {
-                            pending.Complete(xmlResponse, null);
-                        }
-                        catch (Exception e)
-                        {
-                            _log.Error($"{this} - Unable to process a received block.", e);
-                        }
+                            try
+                            {
+                                pending.Complete(xmlResponse, null);
+                            }
+                            catch (Exception e)
+                            {
+                                _log.Error($"{this} - Unable to process a received block.", e);
+                            }
+                        });
+                        lock (_sync)
+                            _received = Task.WhenAll(_received, completion);
                     }
 
                     break;
@@ -257,7 +264,8 @@ namespace Welneza.Evbelio.Protocol.Protocol
         }
 
         /// <summary>
-        /// Notifications and the disconnect run one after the other, each to its end.
+        /// Notifications and the disconnect run one after the other, each to its end, and after
+        /// the responses that came before them.
         /// </summary>
         private void Enqueue(Func<Task> action)
         {

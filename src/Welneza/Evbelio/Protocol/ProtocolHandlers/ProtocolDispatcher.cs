@@ -123,8 +123,8 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 			if (attribute == null)
 				throw new InvalidOperationException($"{typeof(T).FullName} should use a {nameof(ProtocolAttribute)} (or call override).");
 
-			AddCommandHandler(attribute.Namespace, attribute.Mnemonic, new AnonymousCommandHandler((xmlCommand, xmlResponse, evbelioConnection, source)
-				=> new T().HandleXmlCommandAsync(xmlCommand, xmlResponse, evbelioConnection, source)));
+			// By type, so the connection sees a long-running handler's interfaces.
+			AddCommandHandler(attribute.Namespace, attribute.Mnemonic, typeof(T));
 		}
 
 		/// <summary>

@@ -50,6 +50,19 @@ namespace Bootstrapper4.Tests
         }
 
         [Fact]
+        public void ShortTypeNamesLoadAndRangesNotifyTheirCount()
+        {
+            Assert.Equal(typeof(List<Part>), Type.GetType(typeof(List<Part>).GetShortAssemblyQualifiedName()));
+
+            var collection = new Welneza.Common.Utility.ObservableCollectionAddRange<int>();
+            var changed = new List<string>();
+            ((System.ComponentModel.INotifyPropertyChanged)collection).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            collection.AddRange(new[] { 1, 2 });
+            collection.RemoveRange(new[] { 1 });
+            Assert.Equal(new[] { "Count", "Item[]", "Count", "Item[]" }, changed);
+        }
+
+        [Fact]
         public void KeyValueStringsAreReadAndWritten()
         {
             var text = KeyValueStringHashHelper.AddOrUpdate(Setting.Port, 8000, null);

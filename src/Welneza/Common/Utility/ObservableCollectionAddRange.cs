@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace Welneza.Common.Utility
 {
@@ -20,6 +21,8 @@ namespace Welneza.Common.Utility
          }
 
          // Reset is raised even when nothing was added, and listeners must reload the whole list.
+         OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+         OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
          OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
       }
 
@@ -34,6 +37,8 @@ namespace Welneza.Common.Utility
             Items.Remove(item);
          }
 
+         OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+         OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
          OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
       }
    }

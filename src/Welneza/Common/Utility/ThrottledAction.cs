@@ -110,11 +110,13 @@ namespace Welneza.Common.Utility
       /// </summary>
       public void Cancel()
       {
-         // Clearing first lets the next Throttle call start a fresh task instead of only replacing
-         // the action.
+         // The source is swapped before the action is cleared, so a Throttle call that starts a
+         // fresh task meanwhile waits on the new, uncancelled token.
+         var cts = Interlocked.Exchange(ref _cts, new CancellationTokenSource());
+         // Clearing lets the next Throttle call start a fresh task instead of only replacing the
+         // action.
          Interlocked.Exchange(ref _pendingAction, null);
-         // The old source is cancelled after the swap, so the next wait gets an uncancelled token.
-         Interlocked.Exchange(ref _cts, new CancellationTokenSource()).Cancel();
+         cts.Cancel();
       }
 
       /// <summary>

@@ -22,7 +22,9 @@ namespace Welneza.Common.Utility.Helpers
         {
             #region Constants
 
+            private const uint GENERIC_READ = 0x80000000;
             private const uint GENERIC_WRITE = 0x40000000;
+            private const uint FILE_SHARE_READ = 0x00000001;
             private const uint FILE_SHARE_WRITE = 0x00000002;
             private const uint OPEN_EXISTING = 0x00000003;
             private const string Kernel32Dll = "kernel32.dll";
@@ -57,7 +59,7 @@ namespace Welneza.Common.Utility.Helpers
                             // See http://support.microsoft.com/default.aspx?scid=kb%3ben-us%3b815029&Product=vb
 
                             // Open stream for reading
-                            var inputStream = CreateFile("CONIN$", GENERIC_WRITE, FILE_SHARE_WRITE, 0, OPEN_EXISTING, 0, 0);
+                            var inputStream = CreateFile("CONIN$", GENERIC_READ, FILE_SHARE_READ, 0, OPEN_EXISTING, 0, 0);
                             SetStdHandle(StandardIoHandle.Input, inputStream);
 
                             // Open stream for writing

@@ -78,7 +78,7 @@ namespace Welneza.Common.Utility.Helpers
             return ( from m in Enum.GetNames( enumType )
                      let field = enumType.GetField( m )
                      let attrs = field.GetCustomAttributes( typeof( EnumMemberAttribute ), false )
-                     select( (EnumMemberAttribute)attrs[0] ).Value )
+                     select attrs.Length == 0 ? m : ( (EnumMemberAttribute)attrs[0] ).Value )
                 .ToList();
         }
         #endregion

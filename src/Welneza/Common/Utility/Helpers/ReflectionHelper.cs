@@ -57,8 +57,7 @@ namespace Welneza.Common.Utility.Helpers
 
         public static string GetShortAssemblyQualifiedName(this Type type)
         {
-            string[] parts = type.AssemblyQualifiedName.Split(',');
-            return string.Join(", ", parts[0].Trim(), parts[1].Trim());
+            return string.Join(", ", type.FullName, type.Assembly.GetName().Name);
         }
 
 

@@ -256,10 +256,34 @@ namespace Bootstrapper4.Tests
             await endless.StopAsync();
             await WaitUntilAsync(() => CountHandler.Stops.Count == 1);
 
+            // The final result waits for the command's own tasks; a failed one fails the wait.
+            var background = new TaskCompletionSource<bool>();
+            var waiting = await _client.SendCommandAsync(Peer, new BackgroundCountCommand(background.Task));
+            await Task.Delay(300);
+            Assert.True(waiting.IsExecuting);
+            background.SetException(new InvalidOperationException("lost"));
+            Assert.Equal("lost", (await Assert.ThrowsAsync<InvalidOperationException>(() => waiting.WaitForCompletionAsync())).Message);
+            await WaitUntilAsync(() => !waiting.IsExecuting);
+
             var dropped = await _client.SendCommandAsync(Peer, new TextCommand("Count", "0"));
             _server.Connection.Close(true);
             Assert.Equal("canceled", (await Assert.ThrowsAsync<EvbelioCommandException>(() => dropped.WaitForCompletionAsync())).ResultCode);
             await WaitUntilAsync(() => CountHandler.Stops.Count == 2);
+        }
+
+        public class BackgroundCountCommand : TextCommand
+        {
+            private readonly Task _background;
+
+            public BackgroundCountCommand(Task background) : base("Count", "2")
+            {
+                _background = background;
+            }
+
+            protected override void ProcessResponse(BaseEvbelioConnection evbelioConnection, EvbelioAddress source, XmlNode xmlResponse)
+            {
+                RegisterTask(_background);
+            }
         }
 
         [Fact]
@@ -333,6 +357,10 @@ namespace Bootstrapper4.Tests
             var error = await Assert.ThrowsAsync<AuthorizedConnectException>(() => connecting);
             Assert.Equal(LogonResult.AccountLocked, error.Result);
             Assert.Equal(3, error.FailedLoginAttempts);
+            // A caller that starts waiting after the error gets it too.
+            var late = initialization.WaitForConnectionAsync();
+            Assert.Same(late, await Task.WhenAny(late, Task.Delay(2000)));
+            Assert.Same(error, await Assert.ThrowsAsync<AuthorizedConnectException>(() => late));
         }
 
         [Fact]

@@ -97,6 +97,8 @@ namespace Bootstrapper4.Tests
             var baseListener = new TcpConnectionListener(new IPEndPoint(IPAddress.Loopback, 0));
             var listener = new SslConnectionListener(baseListener, new TestCertificateProvider());
             listener.Start();
+            listener.Stop(true, true);
+            listener.Start();
             try
             {
                 async Task<SslConnection> ConnectAsync(Action<SslConnection> configure)
@@ -112,6 +114,7 @@ namespace Bootstrapper4.Tests
                 SslConnection client = null;
                 var server = await AcceptedAsync(listener, async () => client = await ConnectAsync(c => c.WhitelistedCertificates.Add(TestCertificateProvider.Certificate.GetPublicKeyString())));
                 Assert.IsType<SslConnection>(server);
+                Assert.Same(server, Assert.Single(listener.Connections));
                 Assert.NotNull(client.UsedWhitelistedCertificate);
                 await client.Stream.WriteAsync(Encoding.ASCII.GetBytes("secret"), 0, 6);
                 Assert.Equal("secret", Read(server.Stream, 6));

@@ -420,20 +420,37 @@ namespace Welneza.Evbelio.Protocol.Commands
         /// <summary>
         /// async void: the caller continues without waiting. The Completed event fires before the
         /// flag is set, so it still passes the guard in RaiseEvent, and TrySetResult keeps a second
-        /// completion from failing.
+        /// completion from failing. A faulted background task fails the completion instead of
+        /// escaping.
         /// </summary>
         protected virtual async void RaiseCompletedEvent(string commandResult)
         {
-            await Task.WhenAll(_backgroundTasks).ConfigureAwait(false);
+            Exception failure = null;
+            try
+            {
+                await Task.WhenAll(_backgroundTasks).ConfigureAwait(false);
+            }
+            catch (Exception e)
+            {
+                failure = e;
+            }
 
             RaiseEvent(CommandCompleted, new CommandStoppedEventArgs(commandResult));
             _isCompleted = true;
-            _commandCompletedTaskCompletionSource.TrySetResult(commandResult);
+            if (failure != null)
+            {
+                _commandCompletedTaskCompletionSource.TrySetException(failure);
+            }
+            else
+            {
+                _commandCompletedTaskCompletionSource.TrySetResult(commandResult);
+            }
         }
 
         /// <summary>
-        /// A non-null command result is the server's final report for a long-running command:
-        /// completion is raised, then the callback is unregistered and the streams are released.
+        /// A non-null command result is the server's final report for a long-running command: once
+        /// the registered tasks are done, completion is raised, then the callback is unregistered
+        /// and the streams are released.
         /// </summary>
         private void OnProgressCallback(int progress, string section, string commandResult)
         {
@@ -443,8 +460,11 @@ namespace Welneza.Evbelio.Protocol.Commands
             }
             else
             {
-                RaiseCompletedEvent(commandResult);
-                PostStopInternal();
+                Task.WhenAll(_backgroundTasks).ContinueWith(t =>
+                {
+                    RaiseCompletedEvent(commandResult);
+                    PostStopInternal();
+                }, TaskScheduler.Default).IgnoreTask();
             }
         }
     }

@@ -43,6 +43,9 @@ namespace Welneza.Evbelio.Protocol.Network
 
         public void Start()
         {
+            // A restart after Stop subscribes once only.
+            _baseListener.ConnectionEstablished -= OnConnectionEstablished;
+            _baseListener.ConnectionClosed -= OnConnectionClosed;
             _baseListener.ConnectionEstablished += OnConnectionEstablished;
             _baseListener.ConnectionClosed += OnConnectionClosed;
             _baseListener.Start();

@@ -70,9 +70,9 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 throw new ArgumentNullException(nameof(xmlNode));
             }
 
-            // SingleOrDefault throws InvalidOperationException when two or more children share the
-            // name. It returns null only when none match.
-            return xmlNode.ChildNodes.Cast<XmlNode>().SingleOrDefault(n => n.Name == elementName);
+            // Null when none or two or more children share the name.
+            var matches = xmlNode.ChildNodes.Cast<XmlNode>().Where(n => n.Name == elementName).Take(2).ToList();
+            return matches.Count == 1 ? matches[0] : null;
         }
 
         /// <summary>

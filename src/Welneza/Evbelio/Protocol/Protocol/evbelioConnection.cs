@@ -459,18 +459,21 @@ namespace Welneza.Evbelio.Protocol.Protocol
         {
             // get typed notification handlers, if any
             var notificationName = xmlNotification.Name;
-            TypedNotificationHandlers typedNotificationHandlers;
+            KeyValuePair<Type, IList<NotificationHandlerAsync>>[] typedNotificationHandlers = null;
             lock (_notificationHandlers)
             {
-                _notificationHandlers.TryGetValue(notificationName, out typedNotificationHandlers);
+                // The inner dictionary is copied under the lock, so a concurrent register or
+                // unregister of a type for this name does not break the enumeration below.
+                if (_notificationHandlers.TryGetValue(notificationName, out var handlers))
+                {
+                    typedNotificationHandlers = handlers.ToArray();
+                }
             }
 
             var notificationHandled = false;
 
             if (typedNotificationHandlers != null)
             {
-                // The inner dictionary is enumerated outside the lock. A concurrent register or
-                // unregister of a type for this name can make the enumeration throw.
                 foreach (var typedHandlerKvp in typedNotificationHandlers)
                 {
                     var type = typedHandlerKvp.Key;

@@ -21,11 +21,26 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 			// The handler is never removed, so calling this twice with true loads each later
 			// assembly twice, and a second Add of the same name throws.
 			if (registerLoadEvent)
-				AppDomain.CurrentDomain.AssemblyLoad += (sender, args) => LoadAssembly(args.LoadedAssembly, ns);
+				AppDomain.CurrentDomain.AssemblyLoad += (sender, args) => TryLoadAssembly(args.LoadedAssembly, ns);
 
 			// Assemblies loaded between the subscription above and this loop may be loaded twice.
 			foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+				TryLoadAssembly(assembly, ns);
+		}
+
+		/// <summary>
+		/// Loads an assembly while scanning; one whose types cannot all load is logged by
+		/// <see cref="LoadAssembly"/> and skipped, so the other assemblies are still scanned.
+		/// </summary>
+		private void TryLoadAssembly(Assembly assembly, string? ns)
+		{
+			try
+			{
 				LoadAssembly(assembly, ns);
+			}
+			catch (ReflectionTypeLoadException)
+			{
+			}
 		}
 
 		/// <summary>
@@ -124,8 +139,7 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 						_log.Error("- Reflection exception.", loaderException);
 				}
 
-				// The error is logged and then rethrown, so the caller, or the load event source,
-				// still sees it.
+				// The error is logged and then rethrown, so a direct caller still sees it.
 				throw;
 			}
 		}

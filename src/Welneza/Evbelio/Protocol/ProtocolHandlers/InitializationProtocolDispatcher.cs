@@ -50,11 +50,13 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 			var taskCompletionSource = new TaskCompletionSource<InitializedNotification>();
 			lock (_completionTasks)
 			{
-				// Under the lock, either the notification has already arrived and the result is
-				// set now, or the source is queued for the handler to complete; no arrival is
-				// missed in between.
+				// Under the lock, either the notification or an error has already arrived and the
+				// source is completed now, or it is queued for the handler to complete; no arrival
+				// is missed in between.
 				if (_notification != null)
 					taskCompletionSource.SetResult(_notification);
+				else if (_exception != null)
+					taskCompletionSource.SetException(_exception);
 				else
 					_completionTasks.Add(taskCompletionSource);
 			}
@@ -166,6 +168,8 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 				// Only the code "invalid-credentials" is mapped; any other code becomes an unknown
 				// result.
 				var exception = new AuthorizedConnectException(notification.Code == "invalid-credentials" ? LogonResult.InvalidCredentials : LogonResult.Unknown);
+				// Stored so that later calls to WaitForConnectionAsync fail at once.
+				_exception = exception;
 				foreach (var taskCompletionSource in _completionTasks)
 					taskCompletionSource.TrySetException(exception);
 				_completionTasks.Clear();
@@ -194,6 +198,8 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 				// The failed attempts and unlock time from the notification are handed on to the
 				// waiter.
 				var exception = new AuthorizedConnectException(notification.Result, notification.FailedLoginAttempts, notification.UnlockUtc);
+				// Stored so that later calls to WaitForConnectionAsync fail at once.
+				_exception = exception;
 				foreach (var taskCompletionSource in _completionTasks)
 					taskCompletionSource.TrySetException(exception);
 				_completionTasks.Clear();
@@ -211,6 +217,7 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 		private readonly List<TaskCompletionSource<InitializedNotification>> _completionTasks = new List<TaskCompletionSource<InitializedNotification>>();
 		private CancellationToken _cancellationToken;
 		private InitializedNotification? _notification;
+		private AuthorizedConnectException? _exception;
 
 		#endregion Private Fields
 	}

@@ -225,13 +225,11 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 		public void RemoveCommandHandler(string? evbelioNamespace, string command)
 		{
 			var fullName = GetFullName(evbelioNamespace, command);
-			// Both dictionaries are changed under the typed lock only, while adding and lookup
-			// lock the direct dictionary on its own.
-			lock (_typedCommandHandlers)
-			{
+			// Each dictionary is changed under its own lock, as adding and lookup take it.
+			lock (_commandHandlers)
 				_commandHandlers.Remove(fullName);
+			lock (_typedCommandHandlers)
 				_typedCommandHandlers.Remove(fullName);
-			}
 		}
 
 		/// <summary>
@@ -243,11 +241,10 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 		{
 			var fullName = GetFullName(evbelioNamespace, notification);
 			// Same lock pattern as for command removal.
-			lock (_typedNotificationHandlers)
-			{
+			lock (_notificationHandlers)
 				_notificationHandlers.Remove(fullName);
+			lock (_typedNotificationHandlers)
 				_typedNotificationHandlers.Remove(fullName);
-			}
 		}
 
 		/// <summary>

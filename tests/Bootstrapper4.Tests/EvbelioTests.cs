@@ -153,6 +153,17 @@ namespace Bootstrapper4.Tests
             Assert.Equal("kept", telemetry.Context.Cloud.RoleName);
             Assert.Equal(Environment.MachineName, telemetry.Context.GetInternalContext().NodeName);
             Assert.Equal("127.0.0.2", telemetry.Context.Location.Ip);
+
+            // The Rpc initializer is made where no entry assembly is known too.
+            var domain = AppDomain.CreateDomain("no-entry", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(() => new Welneza.Rpc.Global.Logging.RpcTelemetryInitializer());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -55,6 +56,22 @@ namespace Bootstrapper4.Tests
                         operation.Fail("broken");
                         Assert.Equal(operation.CorrelationVector + ".1", operation.RequestSubCorrelationVector());
                     }
+                }
+
+                // Children keep what their ancestors carry and what they set themselves.
+                var user = new KeyValuePair<string, string>("user", "jan");
+                using (var strict = new LogContext(LogLevel.Information))
+                {
+                    Assert.Contains(user, strict);
+                }
+
+                using (new LogContext())
+                using (var inner = new LogContext())
+                {
+                    inner.User = "piet";
+                    inner.Add("stage", "b");
+                    Assert.Contains(user, inner);
+                    Assert.Equal("piet", inner.EffectiveUser);
                 }
 
                 root.Exception(LogLevel.Error, "failed", new InvalidOperationException("no"));

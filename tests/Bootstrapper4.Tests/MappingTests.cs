@@ -86,6 +86,16 @@ namespace Bootstrapper4.Tests
             public bool IsFeatureEnabled { get; set; }
         }
 
+        public class Label : ModelItem<Label>
+        {
+            [IgnoreModelItemEntityState]
+            public string Name
+            {
+                get => null;
+                set => OnPropertyChanged();
+            }
+        }
+
         [Fact]
         public void ObjectsAreMappedDeeplyPerIncludeLevel()
         {
@@ -148,6 +158,14 @@ namespace Bootstrapper4.Tests
             product.UpdateModelFrom(new Product { Id = product.Id, Name = "Screw" });
             Assert.Equal("Screw", product.Name);
             Assert.Equal(EntityStateType.Modified, product.EntityState);
+            // A property ignored by another model type is still tracked here.
+            var label = new Label { Name = "x" };
+            label.ResetEntityState();
+            label.Name = "y";
+            Assert.False(label.HasChanges());
+            product.ResetEntityState();
+            product.Name = "Washer";
+            Assert.True(product.HasChanges());
 
             duplicate.NewItemNameOrDefault(true);
             clone.NewItemNameOrDefault(false);

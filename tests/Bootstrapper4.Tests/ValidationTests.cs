@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Welneza.Rpc.Global.Types;
 using Welneza.Rpc.Global.Validation;
 using Welneza.Rpc.Localization;
 using Welneza.Rpc.Global.Validation.Attributes;
@@ -40,6 +41,18 @@ namespace Bootstrapper4.Tests
             public List<Address> Addresses { get; set; }
         }
 
+        public class Subscription : ValidationBase<Subscription>
+        {
+            [RequiredGuidValidation]
+            public Guid Owner { get; set; }
+
+            [RequiredEnumValidation(DayFlags.None)]
+            public DayFlags Days { get; set; }
+
+            [EmailSendCheckBoxValidation(nameof(Days))]
+            public string Email { get; set; }
+        }
+
         [Fact]
         public void InvalidEntityGivesOneIndentedUserMessage()
         {
@@ -48,7 +61,7 @@ namespace Bootstrapper4.Tests
             {
                 Code = "123456",
                 Address = new Address { City = "Gent", Country = new Country() },
-                Addresses = new List<Address> { new Address() }
+                Addresses = new List<Address> { null, new Address() }
             };
 
             var result = customer.ValidateEntity();
@@ -63,6 +76,20 @@ namespace Bootstrapper4.Tests
                 "• Addresses",
                 "   • City: is required"), result.GetUserMessage());
             Assert.Equal("has more than 5 characters", ((IDataErrorInfo)customer)["Code"]);
+        }
+
+        [Fact]
+        public void RequiredChecksHoldForEmptyAndMissingValues()
+        {
+            TranslationTests.UseTranslations();
+            IDataErrorInfo subscription = new Subscription { Days = DayFlags.Monday };
+
+            Assert.NotEmpty(subscription["Owner"]);
+            Assert.NotEmpty(subscription["Email"]);
+            IDataErrorInfo none = new Subscription();
+            Assert.NotEmpty(none["Days"]);
+            Assert.Empty(none["Email"]);
+            Assert.False(ValidationHelper.IsValidValue<RequiredValidationAttribute>(null));
         }
 
         [Fact]

@@ -3,6 +3,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using Welneza.Rpc.Logging;
 using Welneza.Rpc.Wcf.Bindings;
 using Welneza.Rpc.Wcf.Helpers;
@@ -40,6 +43,17 @@ namespace Bootstrapper4.Tests
 
             Assert.Equal(new[] { "operation WCF:IEcho/Echo: success", "operation WCF:IEcho/Echo: fail" }, serviceLogger.Lines.Where(l => l.StartsWith("operation")));
             Assert.Equal(new[] { "dependency WCF:IEcho/Echo: success", "dependency WCF:IEcho/Echo: fail" }, clientLogger.Lines.Where(l => l.StartsWith("dependency")));
+
+            // A request without an Action header is named by its address.
+            var endpoint = new ServiceEndpoint(ContractDescription.GetContract(typeof(IEcho)), WcfHelper.GetDefaultBinding<IEcho>(), new EndpointAddress(uri));
+            var dispatcher = new EndpointDispatcher(endpoint.Address, "IEcho", "urn:Welneza.Rpc.Tests");
+            new WcfLoggingBehavior(() => new LogContext(serviceLogger, LogLevel.Verbose, true)).ApplyDispatchBehavior(endpoint, dispatcher);
+            var inspector = dispatcher.DispatchRuntime.MessageInspectors.Single();
+            var request = Message.CreateMessage(MessageVersion.Soap12WSAddressing10, (string)null);
+            request.Headers.To = uri;
+            Message reply = null;
+            inspector.BeforeSendReply(ref reply, inspector.AfterReceiveRequest(ref request, null, null));
+            Assert.Equal("operation WCF:/Echo: success", serviceLogger.Lines.Last(l => l.StartsWith("operation")));
         }
 
         private static int FreePort()

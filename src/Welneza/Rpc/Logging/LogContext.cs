@@ -94,9 +94,10 @@ namespace Welneza.Rpc.Logging
             {
                 throw new InvalidOperationException("Cannot use inherited log-level for root contexts.");
             }
+            // The parent is set first, so a concrete level copies its properties.
+            _parentLogContext = isRootContext ? null : Current;
             LogLevel = logLevel;
 
-            _parentLogContext = isRootContext ? null : Current;
             Current = this;
         }
 
@@ -326,11 +327,11 @@ namespace Welneza.Rpc.Logging
         {
             if (!_copied)
             {
-                // Copies only when the parent has its own dictionary (an uncopied parent has none,
-                // even if an ancestor does); it also snapshots the parent's effective user. Runs
-                // at most once.
-                _staticProperties = _parentLogContext?._staticProperties != null ? new Dictionary<string, string>(_parentLogContext.GetEffectiveProperties(null, false)) : null;
-                _user = _parentLogContext?.EffectiveUser;
+                // Copies the parent's effective properties, which an uncopied parent takes from
+                // its ancestors; a user set here before is kept, else the parent's effective user
+                // is taken. Runs at most once.
+                _staticProperties = _parentLogContext != null ? new Dictionary<string, string>(_parentLogContext.GetEffectiveProperties(null, false)) : null;
+                _user = _user ?? _parentLogContext?.EffectiveUser;
                 _copied = true;
             }
         }

@@ -77,7 +77,7 @@ public class WcfLoggingBehavior : IServiceBehavior, IEndpointBehavior
         endpointDispatcher.DispatchRuntime.MessageInspectors.Add(
             new LoggingServerDispatchMessageInspector(endpoint, _logContextFactory));
         endpointDispatcher.DispatchRuntime.CallbackClientRuntime.MessageInspectors.Add(
-            new LoggingClientMessageInspector(endpoint) { LogLevel = DependencyLogLevel });
+            new LoggingClientMessageInspector(endpoint, endpoint.Contract.CallbackContractType) { LogLevel = DependencyLogLevel });
     }
 
     public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
@@ -152,10 +152,12 @@ public class WcfLoggingBehavior : IServiceBehavior, IEndpointBehavior
         private readonly HashSet<string> _excludedActions = new HashSet<string>();
         public LogLevel LogLevel { get; set; } = Logging.LogLevel.Information;
 
-        public LoggingClientMessageInspector(ServiceEndpoint endpoint)
+        public LoggingClientMessageInspector(ServiceEndpoint endpoint, Type contractType = null)
         {
-            AddExcludedMethods(_excludedActions, endpoint.Contract.ContractType);
-            foreach (var @interface in endpoint.Contract.ContractType.GetInterfaces())
+            // Callbacks pass the callback contract, whose methods they send.
+            contractType = contractType ?? endpoint.Contract.ContractType;
+            AddExcludedMethods(_excludedActions, contractType);
+            foreach (var @interface in contractType.GetInterfaces())
                 AddExcludedMethods(_excludedActions, @interface);
         }
 
@@ -346,9 +348,9 @@ public class WcfLoggingBehavior : IServiceBehavior, IEndpointBehavior
             var headerNumber = request.Headers.FindHeader(CorrelationVectorHeaderName, LoggingHeaderNamespace);
             var vectorFromHeader = headerNumber >= 0 ? request.Headers.GetHeader<string>(headerNumber) : null;
             var callInfo = new CallInfo { LogContext = logContext };
-            // The probe check reads the raw Action header, while the exclusion check uses the
-            // shortened action.
-            if (!request.Headers.Action.Contains(ProbeUrlString) && !_excludedActions.Contains(action))
+            // The probe check reads the raw Action header, when there is one, while the exclusion
+            // check uses the shortened action.
+            if (request.Headers.Action?.Contains(ProbeUrlString) != true && !_excludedActions.Contains(action))
             {
                 callInfo.LogOperation = logContext.StartOperation("WCF:" + action, vectorFromHeader);
                 var callId = GetCallIdFromHeaders(request.Headers);

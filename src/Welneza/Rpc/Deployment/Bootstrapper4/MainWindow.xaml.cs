@@ -456,7 +456,7 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
             {
                 using (var writer = File.AppendText(Path.Combine(instanceDirectory, LaunchFile)))
                 {
-                    writer.WriteLineAsync($"{DateTime.Now:s}");
+                    writer.WriteLine($"{DateTime.Now:s}");
                 }
             }
             catch (Exception e)

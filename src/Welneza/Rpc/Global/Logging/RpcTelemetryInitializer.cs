@@ -5,6 +5,7 @@ using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.ApplicationInsights.Extensibility.Implementation;
+using Welneza.Common.Utility.Helpers;
 using Welneza.Evbelio.Protocol.Utility;
 using Welneza.Rpc.Global.Configuration;
 using Welneza.Rpc.Global.Helpers;
@@ -12,11 +13,11 @@ using Welneza.Rpc.Global.Helpers;
 namespace Welneza.Rpc.Global.Logging {
     public class RpcTelemetryInitializer : ITelemetryInitializer {
         /// <summary>
-        /// Entry assembly data is read once per initializer instance. It assumes an entry assembly
-        /// exists, which is not the case under some hosts.
+        /// Entry assembly data is read once per initializer instance. A host without an entry
+        /// assembly gets the one that AssemblyHelper finds in its place.
         /// </summary>
-        private readonly AssemblyName _assemblyName = Assembly.GetEntryAssembly().GetName();
-        private readonly FileVersionInfo _assemblyVersion = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location);
+        private readonly AssemblyName _assemblyName = AssemblyHelper.GetEntryAssembly().GetName();
+        private readonly FileVersionInfo _assemblyVersion = FileVersionInfo.GetVersionInfo(AssemblyHelper.GetEntryAssembly().Location);
         private readonly IHardwareIdProvider _hardwareIdProvider = new HardwareIdProvider();
         private readonly string _hostName = Environment.MachineName;
 

@@ -119,12 +119,12 @@ namespace Welneza.Rpc.Global.Model {
 
         /// <summary>
         /// Runs once per closed TModel. Property names carrying the ignore attribute go into one
-        /// shared set keyed only by name, so a name registered here is ignored for every model
-        /// type.
+        /// shared set keyed by model type and name, so a name registered here is ignored for this
+        /// model type only.
         /// </summary>
         static ModelItem() {
             TypeDescriptor.GetProperties(typeof(TModel), new Attribute[] { new IgnoreModelItemEntityStateAttribute() }).Each(i => {
-                var propertyName = (i as PropertyDescriptor)?.Name;
+                var propertyName = (typeof(TModel), (i as PropertyDescriptor)?.Name);
                 if (!ModelMetadata.IgnoreEntityStateProperties.Contains(propertyName))
                     ModelMetadata.IgnoreEntityStateProperties.Add(propertyName);
             });
@@ -178,7 +178,7 @@ namespace Welneza.Rpc.Global.Model {
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual bool UpdateEntityState(string propertyName) {
-            return !(ModelMetadata.IgnoreEntityStateProperties.Contains(propertyName));
+            return !(ModelMetadata.IgnoreEntityStateProperties.Contains((typeof(TModel), propertyName)));
         }
 
         /// <summary>
@@ -237,6 +237,6 @@ namespace Welneza.Rpc.Global.Model {
 
     internal static class ModelMetadata {
         internal static readonly Dictionary<Type, IList<PropertyInfo>> CloneProperties = new Dictionary<Type, IList<PropertyInfo>>();
-        internal static HashSet<string> IgnoreEntityStateProperties { get; } = new HashSet<string>();
+        internal static HashSet<(Type, string)> IgnoreEntityStateProperties { get; } = new HashSet<(Type, string)>();
     }
 }

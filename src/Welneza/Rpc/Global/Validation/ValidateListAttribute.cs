@@ -15,7 +15,8 @@ namespace Welneza.Rpc.Global.Validation {
             //string is derived from IEnumerable so just make sure we skip validation for this type
             var values = value is string ? null : value as IEnumerable;
             if (values != null) {
-                foreach (var val in values) {
+                // A null element has nothing to validate.
+                foreach (var val in values.Cast<object>().Where(v => v != null)) {
                     var result = new List<ValidationResult>();
                     var context = new ValidationContext(val, null, null);
                     // All properties are validated, not only Required ones; results from every

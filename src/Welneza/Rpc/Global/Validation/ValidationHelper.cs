@@ -46,7 +46,8 @@ namespace Welneza.Rpc.Global.Validation
             where TAttribute : ValidationAttribute, new()
         {
             var valResult = new List<ValidationResult>();
-            return Validator.TryValidateValue(value, new ValidationContext(value, null, null), valResult, new BindingList<ValidationAttribute>
+            // A null value has no instance of its own, so the context is built on an empty one.
+            return Validator.TryValidateValue(value, new ValidationContext(value ?? string.Empty, null, null), valResult, new BindingList<ValidationAttribute>
             {
                 Activator.CreateInstance<TAttribute>()
             });

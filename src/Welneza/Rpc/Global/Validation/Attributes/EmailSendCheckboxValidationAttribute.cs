@@ -32,7 +32,8 @@ namespace Welneza.Rpc.Global.Validation.Attributes
             // Reflection returns null when no property with that name exists.
             var checkbox = instance.GetType().GetProperty(_property)?.GetValue(instance, null);
 
-            if (!(value is string email))
+            var email = value as string;
+            if (value != null && email == null)
             {
                 return ValidationResult.Success;
             }
@@ -44,7 +45,8 @@ namespace Welneza.Rpc.Global.Validation.Attributes
                 return ValidationResult.Success;
             }
 
-            if (new EmailAddressAttribute().IsValid(email))
+            // EmailAddressAttribute passes null, so a missing address is checked first.
+            if (email != null && new EmailAddressAttribute().IsValid(email))
             {
                 return ValidationResult.Success;
             }

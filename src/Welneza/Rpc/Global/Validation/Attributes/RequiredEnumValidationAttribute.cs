@@ -12,6 +12,8 @@ namespace Welneza.Rpc.Global.Validation.Attributes
     {
         private object[] ExcludedValues { get; }
 
+        public override bool RequiresValidationContext { get; } = true;
+
         public RequiredEnumValidationAttribute(params object[] excludedValues)
         {
             ExcludedValues = excludedValues;

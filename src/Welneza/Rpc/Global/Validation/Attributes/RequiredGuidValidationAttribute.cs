@@ -8,6 +8,8 @@ namespace Welneza.Rpc.Global.Validation.Attributes
     /// </summary>
     public class RequiredGuidValidationAttribute : RequiredValidationAttribute
     {
+        public override bool RequiresValidationContext { get; } = true;
+
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
             if (value is Guid guid && guid != Guid.Empty)

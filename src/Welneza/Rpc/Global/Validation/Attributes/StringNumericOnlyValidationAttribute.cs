@@ -16,7 +16,7 @@ namespace Welneza.Rpc.Global.Validation.Attributes
         /// Digits only, at least one, with no sign, space or decimal point; "0042" passes and "-1"
         /// fails.
         /// </summary>
-        private readonly Regex _regexPattern = new Regex("^[0-9]+$");
+        private readonly Regex _regexPattern = new Regex(@"^[0-9]+\z");
 
         public StringNumericOnlyValidationAttribute(bool allowNull = true)
         {

@@ -52,7 +52,7 @@ namespace Welneza.Common.Utility.Async
         public static void IgnoreTask(this Task task, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0) {
             task.ContinueWith(t => {
                 using(LogContext logContext = new LogContext())
-                    logContext.Exception(LogLevel.Error, "Ignored Task Exception", t.Exception, new LogProps(new[] { new LogProp("task", task.ToString()), new LogProp("member", memberName), new LogProp("file", sourceFilePath), new LogProp("line", (object)sourceLineNumber) }), false, null);
+                    logContext.Exception(LogLevel.Error, "Ignored Task Exception", t.Exception, new LogProps(new LogProp("task", task.ToString()), new LogProp("member", memberName), new LogProp("file", sourceFilePath), new LogProp("line", sourceLineNumber)));
             }, TaskContinuationOptions.NotOnRanToCompletion | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.ExecuteSynchronously);
         }
     }

@@ -54,7 +54,7 @@ namespace Welneza.Common.Utility.Helpers
                         throw new ConfigurationErrorsException("Key 'shared-token-key' is not in BASE64 format.", exc);
                     }
 
-                    if(sharedKeyData.Length != 16)
+                    if(sharedKeyData.Length != KeySize / 8)
                     {
                         throw new ConfigurationErrorsException("The specified key in 'shared-token-key' has an invalid size.");
                     }
@@ -202,13 +202,10 @@ namespace Welneza.Common.Utility.Helpers
 
             // Compare hashes between received token and calculated hash based
             // on clear text.
-            byte[] cryptoHash = ivHashBytes;
+            byte[] calcHash = new MD5CryptoServiceProvider().ComputeHash(clearText);
+            if(!StructuralComparisons.StructuralEqualityComparer.Equals(ivHashBytes, calcHash))
             {
-                byte[] calcHash = new MD5CryptoServiceProvider().ComputeHash(clearText);
-                if(!StructuralComparisons.StructuralEqualityComparer.Equals(cryptoHash, calcHash))
-                {
-                    throw new SecurityTokenException("Token '" + token + "' contains an invalid hash.");
-                }
+                throw new SecurityTokenException("Token '" + token + "' contains an invalid hash.");
             }
 
             // Decipher 32-bit expiration date.
@@ -217,15 +214,13 @@ namespace Welneza.Common.Utility.Helpers
                 throw new SecurityTokenException("Token '" + token + "' too short to hold the expiration date.");
             }
 
+            DateTime expires = _dateOffset.AddSeconds(BitConverter.ToInt32(clearText, startIndex: 0));
+            if(expires <= DateTime.UtcNow)
             {
-                DateTime expires = _dateOffset.AddSeconds(BitConverter.ToInt32(clearText, startIndex: 0));
-                if(expires <= DateTime.UtcNow)
-                {
-                    throw new SecurityTokenExpiredException($"Token '{token}' expired at {expires} (UTC).");
-                }
-
-                return clearText.Skip(4).ToArray();
+                throw new SecurityTokenExpiredException($"Token '{token}' expired at {expires} (UTC).");
             }
+
+            return clearText.Skip(4).ToArray();
         }
 
 
@@ -256,10 +251,7 @@ namespace Welneza.Common.Utility.Helpers
 
         public static string DecipherTokenAsString(byte[] key, string token)
         {
-            using(var ms = new MemoryStream(TokenHelper.DecipherToken(key, token), writable: false))
-            {
-                return System.Text.Encoding.UTF8.GetString(ms.ToArray());
-            }
+            return System.Text.Encoding.UTF8.GetString(DecipherToken(key, token));
         }
         #endregion Public Methods and Operators
 

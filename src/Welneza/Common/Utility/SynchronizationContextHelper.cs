@@ -11,7 +11,7 @@ namespace Welneza.Common.Utility
     {
         private SynchronizationContext _synchronizationContext;
 
-        #region ISyncHelper members
+        #region ISynchronizationContextHelper members
         /// <summary>
         /// Explicit, so callers register through the interface or GetInstance. A second call, or a
         /// thread with no current context, throws.
@@ -27,7 +27,7 @@ namespace Welneza.Common.Utility
 
         public void Post(Action action)
         {
-            InvalidateSynchronizationContext();
+            EnsureRegistered();
             // Reference comparison. When already on the registered context the action runs inline
             // at once, so Post is then synchronous rather than queued.
             if (SynchronizationContext.Current == _synchronizationContext)
@@ -48,7 +48,7 @@ namespace Welneza.Common.Utility
 
         public void Post(SendOrPostCallback sendOrPostCallback, Object state)
         {
-            InvalidateSynchronizationContext();
+            EnsureRegistered();
             if (SynchronizationContext.Current == _synchronizationContext)
             {
                 sendOrPostCallback(state);
@@ -61,7 +61,7 @@ namespace Welneza.Common.Utility
 
         public void Send(Action action)
         {
-            InvalidateSynchronizationContext();
+            EnsureRegistered();
             if (SynchronizationContext.Current == _synchronizationContext)
             {
                 action();
@@ -81,7 +81,7 @@ namespace Welneza.Common.Utility
 
         public void Send(SendOrPostCallback sendOrPostCallback, Object state)
         {
-            InvalidateSynchronizationContext();
+            EnsureRegistered();
             if (SynchronizationContext.Current == _synchronizationContext)
             {
                 sendOrPostCallback(state);
@@ -96,12 +96,11 @@ namespace Welneza.Common.Utility
         /// <summary>
         /// Every Post and Send throws InvalidOperationException until Register has run.
         /// </summary>
-        private void InvalidateSynchronizationContext()
+        private void EnsureRegistered()
         {
             if (_synchronizationContext == null)
             {
-                const string message = "SynchronizationContext is not yet registered!";
-                throw new InvalidOperationException(message);
+                throw new InvalidOperationException("SynchronizationContext is not yet registered!");
             }
         }
 

@@ -4,6 +4,14 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
+using Welneza.Common.Utility.Async;
+using Welneza.Common.Utility.Helpers;
+using Welneza.Evbelio.Protocol.Commands;
+using Welneza.Evbelio.Protocol.Network;
+using Welneza.Evbelio.Protocol.Notifications;
+using Welneza.Evbelio.Protocol.ProtocolHandlers;
+using Welneza.Evbelio.Protocol.Utility;
+using Welneza.Rpc.Logging;
 
 // ReSharper disable PublicConstructorInAbstractClass
 
@@ -20,13 +28,13 @@ namespace Welneza.Evbelio.Protocol.Protocol
         private readonly IDictionary<Guid, LongRunningCommand> _activeCommands = new Dictionary<Guid, LongRunningCommand>();
         private readonly NotificationHandlers _notificationHandlers = new NotificationHandlers();
 
-        public IList<Evbelio.Protocol.ProtocolHandlers.IProtocolDispatcher> ProtocolDispatchers { get; set; } = new List<Evbelio.Protocol.ProtocolHandlers.IProtocolDispatcher> { new Evbelio.Protocol.ProtocolHandlers.DefaultProtocolDispatcher() };
+        public IList<IProtocolDispatcher> ProtocolDispatchers { get; set; } = new List<IProtocolDispatcher> { new DefaultProtocolDispatcher() };
 
         public DateTime CreationTimestampUtc { get; } = DateTime.UtcNow;
 
-        public Utility.IThrottle StreamThrottle { get; set; } = new Utility.Throttle();
+        public IThrottle StreamThrottle { get; set; } = new Throttle();
 
-        public EvbelioConnection(Network.INetworkConnection networkConnection)
+        public EvbelioConnection(INetworkConnection networkConnection)
             : base(networkConnection)
         {
         }
@@ -42,12 +50,12 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 if (_pingInterval != value)
                 {
                     _pingInterval = value;
-                    global::Welneza.Common.Utility.Async.TaskHelper.IgnoreTask(ResetPingTimerAsync());  // start persistent timer if needed
+                    ResetPingTimerAsync().IgnoreTask();  // start persistent timer if needed
                 }
             }
         }
 
-        public virtual Utility.IThrottle GetThrottle(EvbelioAddress destination)
+        public virtual IThrottle GetThrottle(EvbelioAddress destination)
         {
             return StreamThrottle; //  for now, the same throttle for all destinations
         }
@@ -64,7 +72,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         /// <exception cref="System.OperationCanceledException">if the command is cancelled.</exception>
         /// <exception cref="Exception">Anything that might be thrown by Evbelio party.</exception>
         public T SendCommand<T>(EvbelioAddress destination, T command)
-            where T : Commands.BasePortalCommand
+            where T : BasePortalCommand
         {
             if (command == null)
             {
@@ -79,7 +87,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
 
                 Exception responseException = null;
 
-                using (var ctx = new Rpc.Logging.LogContext())
+                using (var ctx = new LogContext())
                 using (var dep = ctx.StartDependency(DependencyLoglevel, "Evbelio", $"CMD:{xmlCommand.Name}", xmlCommand.OuterXml, destination.ToString()))
                 {
                     dep.AddProperty("Source", Address);
@@ -143,7 +151,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         /// <exception cref="System.OperationCanceledException">if the command is cancelled by <paramref name="cancellationToken">cancellationToken</paramref>.</exception>
         /// <exception cref="Exception">Anything that might be thrown by Evbelio party.</exception>
         public async Task<T> SendCommandAsync<T>(EvbelioAddress destination, T command, CancellationToken cancellationToken = default(CancellationToken))
-            where T : Commands.BasePortalCommand
+            where T : BasePortalCommand
         {
             if (command == null)
             {
@@ -157,7 +165,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 // The caller resumes off the connection's receive path.
                 var tsr = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 
-                using (var logContext = new Rpc.Logging.LogContext())
+                using (var logContext = new LogContext())
                 using (var logDependency = logContext.StartDependency(DependencyLoglevel, "Evbelio", $"CMD:{xmlCommand.Name}", xmlCommand.OuterXml, destination.ToString()))
                 {
                     logDependency.AddProperty("Source", Address);
@@ -221,7 +229,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         protected override async Task OnDisconnectedAsync()
         {
             await CancelCommandsAsync().ConfigureAwait(false);
-            global::Welneza.Common.Utility.Async.TaskHelper.IgnoreTask(ResetPingTimerAsync());
+            ResetPingTimerAsync().IgnoreTask();
             await base.OnDisconnectedAsync().ConfigureAwait(false);
         }
 
@@ -271,7 +279,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                     {
                         // The ping passes no cancellation token, so a ping in flight can end only
                         // by response, timeout or disconnect.
-                        await this.SendCommandAsync(EvbelioAddress.DontRoute, new Commands.PingCommand()).ConfigureAwait(false);
+                        await SendCommandAsync(EvbelioAddress.DontRoute, new PingCommand()).ConfigureAwait(false);
                     }
                     catch (Exception ex)
                     {
@@ -306,7 +314,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 {
                     if (EvbelioCommandHelper.GetStringFromNode(xmlResponse, "result", null) == "ok")
                     {
-                        if (commandHandler is Evbelio.Protocol.ProtocolHandlers.IProtocolLongRunningCommandHandler longRunningCommandHandler)
+                        if (commandHandler is IProtocolLongRunningCommandHandler longRunningCommandHandler)
                         {
                             // A null Result means the handler still runs after this call. The
                             // response carries a new command-id, and the handler stays alive until
@@ -325,7 +333,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                                 {
                                     _activeCommands.Add(commandId, longRunningCommand);
 
-                                    var progressHandler = longRunningCommandHandler as Evbelio.Protocol.ProtocolHandlers.IProtocolLongRunningWithProgressCommandHandler;
+                                    var progressHandler = longRunningCommandHandler as IProtocolLongRunningWithProgressCommandHandler;
                                     if (progressHandler != null)
                                     {
                                         // The delegate is stored in the struct copy captured by
@@ -334,12 +342,12 @@ namespace Welneza.Evbelio.Protocol.Protocol
                                         progressHandler.ProgressChanged += longRunningCommand.ProgressEventHandler = (s, evt) =>
                                         {
                                             // return notification with progress info, until canceled
-                                            global::Welneza.Common.Utility.Async.TaskHelper.IgnoreTask(SendProgressNotificationAsync(new Evbelio.Protocol.Notifications.ProgressNotification
+                                            SendProgressNotificationAsync(new ProgressNotification
                                             {
                                                 CommandId = commandId,
                                                 Progress = evt.Progress,
                                                 Section = evt.Section
-                                            }));
+                                            }).IgnoreTask();
                                         };
                                     }
 
@@ -352,11 +360,11 @@ namespace Welneza.Evbelio.Protocol.Protocol
                                         // send a progress notification if the client is still connected
                                         if (Connection.IsConnected)
                                         {
-                                            global::Welneza.Common.Utility.Async.TaskHelper.IgnoreTask(SendProgressNotificationAsync(new Evbelio.Protocol.Notifications.ProgressNotification
+                                            SendProgressNotificationAsync(new ProgressNotification
                                             {
                                                 CommandId = commandId,
                                                 CommandResult = evt.Result
-                                            }));
+                                            }).IgnoreTask();
                                         }
                                         longRunningCommand.Command.Stopped -= longRunningCommand.StoppedEventHandler;
                                         if (progressHandler != null)
@@ -399,7 +407,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
 
             // Progress sends are fire-and-forget, and any send failure is swallowed so a dropped
             // link cannot fault the handler's event.
-            async Task SendProgressNotificationAsync(Evbelio.Protocol.Notifications.ProgressNotification notification)
+            async Task SendProgressNotificationAsync(ProgressNotification notification)
             {
                 try
                 {
@@ -417,20 +425,20 @@ namespace Welneza.Evbelio.Protocol.Protocol
         /// </summary>
         private async Task StopCommandAsync(Guid commandId, XmlElement xmlResponse)
         {
-            using (var logContext = new Rpc.Logging.LogContext())
+            using (var logContext = new LogContext())
             {
                 LongRunningCommand command;
                 lock (_activeCommands)
                 {
                     if (!_activeCommands.TryGetValue(commandId, out command))
                     {
-                        logContext.Trace(Rpc.Logging.LogLevel.Warning, $"Command {commandId:N} is requested to stop, but is not active.");
+                        logContext.Trace(LogLevel.Warning, $"Command {commandId:N} is requested to stop, but is not active.");
                         EvbelioCommandHelper.SetResult(xmlResponse, "ok");
                         return;
                     }
                     _activeCommands.Remove(commandId);
                 }
-                logContext.Trace(Rpc.Logging.LogLevel.Verbose, $"Stopping command {commandId:N}.");
+                logContext.Trace(LogLevel.Verbose, $"Stopping command {commandId:N}.");
                 await command.Command.StopAsync().ConfigureAwait(false);
                 EvbelioCommandHelper.SetResult(xmlResponse, "ok");
             }
@@ -480,7 +488,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                     var notificationHandlers = typedHandlerKvp.Value;
 
                     // ReSharper disable once SuspiciousTypeConversion.Global
-                    Evbelio.Protocol.Notifications.IPortalNotification postedNotification;
+                    IPortalNotification postedNotification;
                     try
                     {
                         var constructor = type.GetConstructor(Type.EmptyTypes);
@@ -488,7 +496,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                         {
                             throw new InvalidOperationException($"Type '{type}' doesn't have a default constructor.");
                         }
-                        postedNotification = constructor.Invoke(Array.Empty<object>()) as Evbelio.Protocol.Notifications.IPortalNotification;
+                        postedNotification = constructor.Invoke(Array.Empty<object>()) as IPortalNotification;
                         if (postedNotification == null)
                         {
                             throw new InvalidOperationException($"Type '{type}' doesn't implement IPortalNotification.");
@@ -597,8 +605,8 @@ namespace Welneza.Evbelio.Protocol.Protocol
             {   // send the register command to the server
                 try
                 {
-                    var command = new Commands.RegisterNotificationCommand {Notifications = newNotifications};
-                    await this.SendCommandAsync(destination, command).ConfigureAwait(false);
+                    var command = new RegisterNotificationCommand {Notifications = newNotifications};
+                    await SendCommandAsync(destination, command).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -630,8 +638,8 @@ namespace Welneza.Evbelio.Protocol.Protocol
             {
                 try
                 {
-                    var command = new Commands.UnregisterNotificationCommand {Notifications = obsoleteNotifications};
-                    await this.SendCommandAsync(destination, command).ConfigureAwait(false);
+                    var command = new UnregisterNotificationCommand {Notifications = obsoleteNotifications};
+                    await SendCommandAsync(destination, command).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -720,10 +728,10 @@ namespace Welneza.Evbelio.Protocol.Protocol
         /// sent. Otherwise it goes out only to registered addresses, or to Broadcast or DontRoute
         /// when at least one address registered the name.
         /// </summary>
-        public async Task SendNotificationAsync(EvbelioAddress destination, Evbelio.Protocol.Notifications.IPortalNotification notification, Func<bool> condition = null)
+        public async Task SendNotificationAsync(EvbelioAddress destination, IPortalNotification notification, Func<bool> condition = null)
         {
             var xmlNotification = notification.CreateNotification();
-            var isDefaultNotification = global::Welneza.Common.Utility.Helpers.ReflectionHelper.GetAttributes<Evbelio.Protocol.Notifications.NotificationAttribute>(notification.GetType(), inherit: true)
+            var isDefaultNotification = notification.GetType().GetAttributes<NotificationAttribute>(inherit: true)
                 .Any(na => !na.RequireRegistration);
             await SendNotificationAsync(destination, xmlNotification, alwaysSend: isDefaultNotification, condition: condition).ConfigureAwait(false);
         }
@@ -803,7 +811,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         {
             // Only a directly listed interface counts. GetInterfaces includes inherited ones, so a
             // derived type also passes.
-            if (!notificationType.GetInterfaces().Contains(typeof(Evbelio.Protocol.Notifications.IPortalNotification)))
+            if (!notificationType.GetInterfaces().Contains(typeof(IPortalNotification)))
             {
                 throw new ArgumentException("Type '" + notificationType.FullName + "' should implement interface IPortalNotification.", nameof(notificationType));
             }
@@ -813,7 +821,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 throw new ArgumentException("Type '" + notificationType.FullName + "' doesn't implement the default constructor.", nameof(notificationType));
             }
 
-            var notificationAttributes = global::Welneza.Common.Utility.Helpers.ReflectionHelper.GetAttributes<Evbelio.Protocol.Notifications.NotificationAttribute>(notificationType, inherit: false);
+            var notificationAttributes = notificationType.GetAttributes<NotificationAttribute>(inherit: false);
             if (notificationAttributes == null || !notificationAttributes.Any())
             {
                 throw new ArgumentException("Type '" + notificationType.FullName + "' doesn't have the Notification attribute.", nameof(notificationType));
@@ -854,10 +862,10 @@ namespace Welneza.Evbelio.Protocol.Protocol
         /// </summary>
         private struct LongRunningCommand
         {
-            public Evbelio.Protocol.ProtocolHandlers.IProtocolLongRunningCommandHandler Command;
+            public IProtocolLongRunningCommandHandler Command;
             public EvbelioAddress Source;
-            public EventHandler<Evbelio.Protocol.Commands.CommandStoppedEventArgs> StoppedEventHandler;
-            public EventHandler<Evbelio.Protocol.Commands.ProgressEventArgs> ProgressEventHandler;
+            public EventHandler<CommandStoppedEventArgs> StoppedEventHandler;
+            public EventHandler<ProgressEventArgs> ProgressEventHandler;
         }
 
         private readonly Dictionary<AddressedCommand, CommandProgressDelegate> _progressCallbacks = new Dictionary<AddressedCommand, CommandProgressDelegate>();
@@ -882,7 +890,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         }
 
         /// <remarks>**Has not to be called externally**</remarks>>
-        internal Task<bool> OnProgressNotificationAsync(EvbelioAddress source, Evbelio.Protocol.Notifications.ProgressNotification progressNotification)
+        internal Task<bool> OnProgressNotificationAsync(EvbelioAddress source, ProgressNotification progressNotification)
         {
             CommandProgressDelegate del;
             AddressedCommand key;

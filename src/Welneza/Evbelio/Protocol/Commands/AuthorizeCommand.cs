@@ -107,7 +107,7 @@ namespace Welneza.Evbelio.Protocol.Commands
             TelegramId = EvbelioCommandHelper.GetStringFromNode(xmlResponse, "telegram-id");
             CompanyId = EvbelioCommandHelper.GetGuidFromNode(xmlResponse, "company-id") ?? Guid.Empty;
             CompanyName = EvbelioCommandHelper.GetStringFromNode(xmlResponse, "company-name");
-            ExpirationUtc = EvbelioCommandHelper.GetDateTimeFromNode(xmlResponse, "expiration", System.Xml.XmlDateTimeSerializationMode.Utc);
+            ExpirationUtc = EvbelioCommandHelper.GetDateTimeFromNode(xmlResponse, "expiration", XmlDateTimeSerializationMode.Utc);
             Culture = EvbelioCommandHelper.GetStringFromNode(xmlResponse, "culture");
 
             var groups = new List<GroupInfo>();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Xml;
@@ -48,12 +49,12 @@ namespace Welneza.Evbelio.Protocol.Commands
         {
             if (string.IsNullOrEmpty(UpdateUrl))
             {
-                throw new System.InvalidOperationException("Update URL not set.");
+                throw new InvalidOperationException("Update URL not set.");
             }
 
             if (string.IsNullOrEmpty(Application))
             {
-                throw new System.InvalidOperationException("Update application not set.");
+                throw new InvalidOperationException("Update application not set.");
             }
 
             Patches.Clear();
@@ -65,7 +66,7 @@ namespace Welneza.Evbelio.Protocol.Commands
             return Task.FromResult(xmlCommand);
         }
 
-        protected override void ProcessResponse(BaseEvbelioConnection evbelioConnection, EvbelioAddress source, System.Xml.XmlNode xmlResponse)
+        protected override void ProcessResponse(BaseEvbelioConnection evbelioConnection, EvbelioAddress source, XmlNode xmlResponse)
         {
             foreach (XmlNode patchNode in EvbelioCommandHelper.GetChildElementsFromNode(xmlResponse, "release"))
             {

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using log4net;
 using Welneza.Common.Utility;
 using Welneza.Common.Utility.Async;
-using SslPolicyErrors = System.Net.Security.SslPolicyErrors;
 
 namespace Welneza.Evbelio.Protocol.Network
 {

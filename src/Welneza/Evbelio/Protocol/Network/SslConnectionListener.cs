@@ -90,8 +90,7 @@ namespace Welneza.Evbelio.Protocol.Network
                 {
                     Log.Warn($"Connection '{e.Connection.ConnectionDetails}' cannot authenticate SSL: {exception.Message}");
                 }
-                var disposable = e.Connection as IDisposable;
-                disposable?.Dispose();
+                (e.Connection as IDisposable)?.Dispose();
                 return;
             }
 
@@ -118,8 +117,7 @@ namespace Welneza.Evbelio.Protocol.Network
 
             ConnectionClosed?.Invoke(this, new NetworkConnectionEventArgs(protectedConnection));
 
-            var disposable = protectedConnection as IDisposable;
-            disposable?.Dispose();
+            (protectedConnection as IDisposable)?.Dispose();
         }
     }
 }

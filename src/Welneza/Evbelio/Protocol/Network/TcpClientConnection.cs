@@ -92,7 +92,7 @@ namespace Welneza.Evbelio.Protocol.Network
                 Log.Info($"Connecting to {hostname}:{port} via proxy {uri}.");
             }
             var webProxy = new WebProxy(uri) {Credentials = Proxy.Credentials};
-            return await ConnectInternalAsyncViaProxyAsync2(uriHost, webProxy, cancellationToken);
+            return await ConnectInternalViaProxyAsync(uriHost, webProxy, cancellationToken);
         }
 
         private Task<Socket> ConnectInternalAsync(string hostname, int port, CancellationToken cancellationToken = default(CancellationToken))
@@ -122,7 +122,7 @@ namespace Welneza.Evbelio.Protocol.Network
             return taskCompletionResult.Task;
         }
 
-        private async Task<Socket> ConnectInternalAsyncViaProxyAsync2(Uri uriHost, IWebProxy webProxy, CancellationToken cancellationToken)
+        private async Task<Socket> ConnectInternalViaProxyAsync(Uri uriHost, IWebProxy webProxy, CancellationToken cancellationToken)
         {
             Socket socket = null;
             WebRequest request = WebRequest.Create(uriHost);

@@ -45,7 +45,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 {
                     // The namespace is written directly after the 14-byte header. The header bytes
                     // are left zeroed here and are filled elsewhere.
-                    _buffer[14 + i] = nsBytes[i];
+                    _buffer[BaseEvbelioConnection.HeaderLength + i] = nsBytes[i];
                 }
             }
         }
@@ -85,7 +85,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
         /// <summary>
         /// Offset to start of data in buffer.
         /// </summary>
-        public int DataOffset => 14 + NamespaceLength;
+        public int DataOffset => BaseEvbelioConnection.HeaderLength + NamespaceLength;
 
         /// <summary>
         /// Return index of first byte of data in array, or -1 if not found.

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Welneza.Evbelio.Protocol.Commands;
 
 namespace Welneza.Evbelio.Protocol.ProtocolHandlers
@@ -13,6 +14,6 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 
     event EventHandler<CommandStoppedEventArgs> Stopped;
 
-    System.Threading.Tasks.Task StopAsync();
+    Task StopAsync();
   }
 }

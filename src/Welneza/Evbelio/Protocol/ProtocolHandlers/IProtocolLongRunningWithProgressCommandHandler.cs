@@ -3,7 +3,7 @@ using Welneza.Evbelio.Protocol.Commands;
 
 namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 {
-  public interface IProtocolLongRunningWithProgressCommandHandler : IProtocolLongRunningCommandHandler, IProtocolCommandHandler
+  public interface IProtocolLongRunningWithProgressCommandHandler : IProtocolLongRunningCommandHandler
   {
     event EventHandler<ProgressEventArgs> ProgressChanged;
   }

@@ -31,7 +31,7 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 			_cancellationToken = cancellationToken;
 
 			// The namespace is null, so this is keyed by the bare name "GetInfo".
-			AddCommandHandler(default!, "GetInfo", OnGetInfoAsync);
+			AddCommandHandler(null, "GetInfo", OnGetInfoAsync);
 			// Namespaces and names for these come from each type's notification attribute; a
 			// missing attribute throws here.
 			AddNotificationHandler<InitializedNotification>(OnInitializedAsync);

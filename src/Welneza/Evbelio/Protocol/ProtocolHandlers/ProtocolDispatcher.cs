@@ -335,7 +335,7 @@ namespace Welneza.Evbelio.Protocol.ProtocolHandlers
 			/// <param name="asyncCommandHandler">an asynchronous command handling method.</param>
 			/// <exception cref="ArgumentNullException">if the <paramref name="asyncCommandHandler"/> is null.</exception>
 			public AnonymousCommandHandler(SimpleHandleAsyncCommandDelegate asyncCommandHandler)
-				: this(async (command, response, evbelioConnection, source) => await asyncCommandHandler(command, response, evbelioConnection, source).ConfigureAwait(false) == true ? CommandResponse.Handled : CommandResponse.Unhandled)
+				: this(async (command, response, evbelioConnection, source) => await asyncCommandHandler(command, response, evbelioConnection, source).ConfigureAwait(false) ? CommandResponse.Handled : CommandResponse.Unhandled)
 			{
 			}
 

@@ -23,14 +23,13 @@ namespace Welneza.Rpc.Localization
 		public MultiTranslator(IEnumerable<ITranslationLoader> loaders, IEnumerable<ITranslationParser> parsers, CultureInfo fallbackCulture = null)
 		{
 			FallbackCulture = fallbackCulture ?? new CultureInfo("en");
-			_parsers = parsers.ToList<ITranslationParser>();
-			_loaders = loaders.ToList<ITranslationLoader>();
+			_parsers = parsers.ToList();
+			_loaders = loaders.ToList();
 			// The initial load runs before the loader events are subscribed, so events raised
 			// during it are not handled here.
 			ReloadTranslations();
-			foreach (ITranslationLoader translationLoader1 in _loaders)
+			foreach (ITranslationLoader translationLoader in _loaders)
 			{
-				ITranslationLoader translationLoader = translationLoader1;
 				// Documents loaded later only add keys not yet present; values already loaded keep
 				// precedence until the next full reload.
 				translationLoader.NewTranslationDocumentLoaded += (s, e) => AddCultureTranslation(e.TranslationDocument);
@@ -91,23 +90,22 @@ namespace Welneza.Rpc.Localization
 		{
 			foreach (ITranslationParser parser in _parsers)
 			{
-				ITranslationSection translationSection;
+				ITranslationSection translations;
 				try
 				{
 					using (Stream stream = translationDocument.GetStream())
-						translationSection = parser.Parse(translationDocument.Name, stream);
+						translations = parser.Parse(translationDocument.Name, stream);
 				}
 				catch (Exception ex)
 				{
 					// A parse failure counts as no result, so the next parser is still tried.
 					Log.Error($"Unable to parse {translationDocument.Name}", ex);
-					translationSection = null;
+					translations = null;
 				}
 
-				ITranslationSection translations = translationSection;
 				if (translations != null)
 				{
-					int num = 0;
+					int addedCount = 0;
 					// Monitor locks are re-entrant, so this works both from a reload that already
 					// holds the lock and from a loader event that does not.
 					lock (_sync)
@@ -125,13 +123,13 @@ namespace Welneza.Rpc.Localization
 							else
 							{
 								cultureStrings.Add(translation.Key.Section, translation.Key.Key, translation.Value);
-								++num;
+								++addedCount;
 							}
 						}
 					}
 
 					if (Log.IsDebugEnabled)
-						Log.Debug($"Loaded {num} ({translations.Culture}) translation key(s) from '{translationDocument.Name}' (using {parser.GetType().Name}).");
+						Log.Debug($"Loaded {addedCount} ({translations.Culture}) translation key(s) from '{translationDocument.Name}' (using {parser.GetType().Name}).");
 
 					// Only the first parser that returns a section is used; later parsers never
 					// see this document.
@@ -146,8 +144,8 @@ namespace Welneza.Rpc.Localization
 			{
 				do
 				{
-					if (_cultureDictionary.TryGetValue(culture, out CultureStrings value) && func(value) is string result1)
-						return result1;
+					if (_cultureDictionary.TryGetValue(culture, out CultureStrings value) && func(value) is string translation)
+						return translation;
 					culture = culture.Parent;
 				}
 				while (FallbackToParentCulture && !culture.Equals(CultureInfo.InvariantCulture));
@@ -177,8 +175,8 @@ namespace Welneza.Rpc.Localization
 			}
 
 			CultureStrings cultureStrings;
-			if (_cultureDictionary.TryGetValue(FallbackCulture, out cultureStrings) && func(cultureStrings) is IEnumerable<TResult> collection1)
-				list = list.Union(collection1).ToList();
+			if (_cultureDictionary.TryGetValue(FallbackCulture, out cultureStrings) && func(cultureStrings) is IEnumerable<TResult> fallbackCollection)
+				list = list.Union(fallbackCollection).ToList();
 
 			return list.Distinct().ToList();
 		}
@@ -212,7 +210,7 @@ namespace Welneza.Rpc.Localization
 
 			public string GetTranslation(string section, string key)
 			{
-				return !_sectionDictionary.TryGetValue(section.ToUpperInvariant(), out IDictionary<string, string> dictionary) ? null : dictionary.TryGetValue(key.ToUpperInvariant(), out string str) ? str : null;
+				return !_sectionDictionary.TryGetValue(section.ToUpperInvariant(), out IDictionary<string, string> dictionary) ? null : dictionary.TryGetValue(key.ToUpperInvariant(), out string translation) ? translation : null;
 			}
 		}
 	}

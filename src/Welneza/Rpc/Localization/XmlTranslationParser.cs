@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -21,7 +22,7 @@ namespace Welneza.Rpc.Localization
             }
 
             var translations = root.Elements("section")
-                .SelectMany(section => section.Elements("text").Select(text => new System.Collections.Generic.KeyValuePair<SectionAndKey, string>(
+                .SelectMany(section => section.Elements("text").Select(text => new KeyValuePair<SectionAndKey, string>(
                     new SectionAndKey((string)section.Attribute("name"), (string)text.Attribute("key")), text.Value)))
                 .ToList();
             return new TranslationSection(new CultureInfo((string)root.Attribute("culture") ?? string.Empty), translations);

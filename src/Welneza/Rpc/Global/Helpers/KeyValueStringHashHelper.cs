@@ -93,15 +93,15 @@ namespace Welneza.Rpc.Global.Helpers
                 return string.Empty;
             }
 
-            var value = position + parameterLookup.Length;
+            var start = position + parameterLookup.Length;
             // The value runs to the next "#" or the end of the string.
-            var end = parameterString.IndexOf(ParameterDelimiterString, value, StringComparison.Ordinal);
+            var end = parameterString.IndexOf(ParameterDelimiterString, start, StringComparison.Ordinal);
             if (end < 0)
             {
                 end = parameterString.Length;
             }
 
-            return parameterString.Substring(value, end - value);
+            return parameterString.Substring(start, end - start);
         }
 
         public static T GetAs<T>(Enum parameter, string parameterString)

@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
 using System.Threading.Tasks;
+using Welneza.Rpc.Deployment.Bootstrapper4.Configuration;
 using Welneza.Rpc.Deployment.Bootstrapper4.Proxy;
 using Welneza.Rpc.Deployment.Interface;
 using Welneza.Rpc.Deployment.Interface.Model;
@@ -30,7 +31,7 @@ namespace LauncherServer
                 return 1;
             }
 
-            var port = args.Length > 1 ? int.Parse(args[1]) : 8000;
+            var port = args.Length > 1 ? int.Parse(args[1]) : Server.DefaultPort;
             var launcherUri = new Uri($"net.tcp://{Dns.GetHostName()}:{port}/{WcfHelper.GetWcfAgentId(typeof(IWcfLauncher))}");
             var logging = new WcfLoggingBehavior(() => new LogContext(new ConsoleLogger(), LogLevel.Information, true));
             using (var host = new ServiceHost(new LauncherService(args[0])))

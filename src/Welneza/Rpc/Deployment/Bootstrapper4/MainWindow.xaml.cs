@@ -195,7 +195,7 @@ namespace Welneza.Rpc.Deployment.Bootstrapper4
 
         private async Task AddAgentAsync(Server server, CancellationToken cancellationToken)
         {
-            if (!Uri.TryCreate($"net.tcp://{server.Hostname}:{(server.Port > 0 ? server.Port : 8000)}/WcfLauncher", UriKind.Absolute, out var uri))
+            if (!Uri.TryCreate($"net.tcp://{server.Hostname}:{(server.Port > 0 ? server.Port : Server.DefaultPort)}/WcfLauncher", UriKind.Absolute, out var uri))
             {
                 return;
             }

@@ -163,7 +163,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                 var xmlCommand = await command.CreateCommandAsync(this, destination).ConfigureAwait(false);
 
                 // The caller resumes off the connection's receive path.
-                var tsr = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+                var taskCompletionSource = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 
                 using (var logContext = new LogContext())
                 using (var logDependency = logContext.StartDependency(DependencyLoglevel, "Evbelio", $"CMD:{xmlCommand.Name}", xmlCommand.OuterXml, destination.ToString()))
@@ -175,19 +175,19 @@ namespace Welneza.Evbelio.Protocol.Protocol
                         // The callback owns CleanUp on every path that reaches it, before the caller
                         // resumes. The outer catch also calls CleanUp if creation, logging or the
                         // send throws, so CleanUp can run twice when the awaited task faults.
-                        var ar = (AsyncResult)BeginSendCommand(destination, xmlCommand, command.Timeout ?? DefaultCommandTimeout, ar2 =>
+                        var ar = (AsyncResult)BeginSendCommand(destination, xmlCommand, command.Timeout ?? DefaultCommandTimeout, asyncResult =>
                         {
                             try
                             {
-                                var response = EndSendCommand(ar2);
+                                var response = EndSendCommand(asyncResult);
                                 command.ProcessResponse(response);
                                 command.CleanUp();
-                                tsr.SetResult(command);
+                                taskCompletionSource.SetResult(command);
                             }
                             catch (Exception ex)
                             {
                                 command.CleanUp();
-                                tsr.SetException(ex);
+                                taskCompletionSource.SetException(ex);
                             }
                         }, null);
 
@@ -195,7 +195,7 @@ namespace Welneza.Evbelio.Protocol.Protocol
                         // faults through the callback and is logged as a failure.
                         using (cancellationToken.Register(() => ar.Cancel()))
                         {
-                            var response = await tsr.Task.ConfigureAwait(false);
+                            var response = await taskCompletionSource.Task.ConfigureAwait(false);
 
                             logDependency.Success();
 

@@ -59,21 +59,21 @@ namespace Welneza.Rpc.Logging
         private static void InternalLog(LogLevel logLevel, string message, IDictionary<string, string> properties,
                                         IDictionary<string, double> metrics, Exception exc)
         {
-            var l = GetLogFunc(logLevel);
-            l(message, null);
+            var logFunc = GetLogFunc(logLevel);
+            logFunc(message, null);
             if (properties != null && properties.Any())
             {
-                l("- Properties: " + string.Join(", ", properties.Select(p => p.Key + ": '" + p.Value + "'")), null);
+                logFunc("- Properties: " + string.Join(", ", properties.Select(p => p.Key + ": '" + p.Value + "'")), null);
             }
             if (metrics != null && metrics.Any())
             {
-                l("- Metrics: " + string.Join(", ", metrics.Select(p => $"{p.Key}: {p.Value}")), null);
+                logFunc("- Metrics: " + string.Join(", ", metrics.Select(p => $"{p.Key}: {p.Value}")), null);
             }
             if (exc != null)
             {
                 // The exception goes as log4net's exception argument rather than in the text, so
                 // appenders render it with their own layout.
-                l($"- Exception:", exc);
+                logFunc($"- Exception:", exc);
             }
         }
 

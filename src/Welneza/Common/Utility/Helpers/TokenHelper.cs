@@ -54,7 +54,7 @@ namespace Welneza.Common.Utility.Helpers
                         throw new ConfigurationErrorsException("Key 'shared-token-key' is not in BASE64 format.", exc);
                     }
 
-                    if(sharedKeyData.Length != KeySize / 8)
+                    if(sharedKeyData.Length != 16)
                     {
                         throw new ConfigurationErrorsException("The specified key in 'shared-token-key' has an invalid size.");
                     }
@@ -214,13 +214,15 @@ namespace Welneza.Common.Utility.Helpers
                 throw new SecurityTokenException("Token '" + token + "' too short to hold the expiration date.");
             }
 
-            DateTime expires = _dateOffset.AddSeconds(BitConverter.ToInt32(clearText, startIndex: 0));
-            if(expires <= DateTime.UtcNow)
             {
-                throw new SecurityTokenExpiredException($"Token '{token}' expired at {expires} (UTC).");
-            }
+                DateTime expires = _dateOffset.AddSeconds(BitConverter.ToInt32(clearText, startIndex: 0));
+                if(expires <= DateTime.UtcNow)
+                {
+                    throw new SecurityTokenExpiredException($"Token '{token}' expired at {expires} (UTC).");
+                }
 
-            return clearText.Skip(4).ToArray();
+                return clearText.Skip(4).ToArray();
+            }
         }
 
 
